@@ -394,6 +394,12 @@ namespace ElveRo.PG5.SymbolDB
 
       for (int i = 0; i < wildcard.Length; i++)
       {
+        // A '#' run is closed by the next other character or by the end of the wildcard.
+        if (wildcard[i] != '#' && iDigit > 0)
+        {
+          sPattern.Append("([0-9]{" + iDigit.ToString() + "})");
+          iDigit = 0;
+        }
         if (wildcard[i] == '.')
         {
           sPattern.Append(@"\.");
@@ -424,14 +430,6 @@ namespace ElveRo.PG5.SymbolDB
 								}
 								else
 								{
-									// A '#' run is closed by the next ordinary character or by the
-									// end of the wildcard.
-									if (iDigit > 0)
-									{
-										sPattern.Append("([0-9]{" + iDigit.ToString() + "})");
-										iDigit = 0;
-									}
-
 									sPattern.Append(wildcard[i]);
 								}
 							}
