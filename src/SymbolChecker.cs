@@ -9,9 +9,8 @@ using System.Windows.Forms;
 using System.Xml.Schema;
 using System.Reflection;
 
-using ElveRo.Saialib52;
 using ElveRo.PG5.Build;
-using Medias = ElveRo.Saialib52.Symbols.Medias;
+using Medias = ElveRo.PG5.SymbolDB.Symbols.Medias;
 using ElveRo.PG5.SymbolDB;
 using Helper = ElveRo.PG5.SymbolDB.SymbolChecker;
 

@@ -2,7 +2,6 @@ namespace ElveRo.PG5.SymbolDB
 {
     using Microsoft.Win32;
     using ElveRo.PG5.Build;
-    using ElveRo.PG5.CommonDialogs.BuilderMessageBox;
     using ElveRo.PG5.Diagnostics;
     using ElveRo.PG5.Remotable;
     using ElveRo.PG5.SymbolManager;
@@ -633,9 +632,9 @@ namespace ElveRo.PG5.SymbolDB
         public void SetGridLayout(string newLayout)
         {
             ArrayList result = (ArrayList)this.Send(string.Format("LAYOUT={0}", newLayout));
-            if (this.z != null)
+            if (this.GridStateChangedEvent != null)
             {
-                this.z(newLayout);
+                this.GridStateChangedEvent(newLayout);
             }
         }
 

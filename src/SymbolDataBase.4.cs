@@ -5,13 +5,11 @@ using System.Collections;
 using System.Text;
 using System.Diagnostics;
 
-using ElveRo.Saialib;
 using ElveRo.PG5.Build;
 using ElveRo.PG5.SymbolManager;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.IO;
-using ElveRo.PG5.Build.Sbuild52;
 
 namespace ElveRo.PG5.SymbolDB
 {

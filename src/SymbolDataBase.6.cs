@@ -12,7 +12,6 @@ using System.Data;
 using System.Linq;
 using ElveRo.PG5.Diagnostics;
 using ElveRo.PG5.Build;
-using ElveRo.PG5.Comm;
 using System.Drawing;
 
 namespace ElveRo.PG5.SymbolDB
@@ -380,9 +379,9 @@ namespace ElveRo.PG5.SymbolDB
                     else if (cmd == "LAYOUT" && parm != null)
                     {
                         // PCD calls this to nkow which symbol database has changed.
-                        if (z != null)
+                        if (GridStateChangedEvent != null)
                         {
-                            z(parm);
+                            GridStateChangedEvent(parm);
                         }
                     }
                     else if (cmd == "UPDATEDB" && parm != null)

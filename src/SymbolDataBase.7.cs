@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using ElveRo.PG5.Diagnostics;
-using ElveRo.PG5.SRecord;
-using ElveRo.PG5.SBuild;
 using ElveRo.PG5.SymbolManager;
 
 #endregion

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Data;
 using System.ComponentModel;
-using ElveRo.PG52.Saialib;
 using ElveRo.PG5.Build;
 using System.Windows.Forms;
 using ElveRo.PG5.SymbolManager;
@@ -38,9 +37,9 @@ namespace ElveRo.PG5.SymbolDB
         private bool m_bCollectEvents;
         private bool m_bDisableModifyEvent;
         private Scanner m_scanner;
-        private ModifiedDelegate ModifiedEvent;
-        private SymbolChangedDelegate SymbolListChangedEvent;
-        private SymbolChangedDelegate SymbolChangedEvent;
+        private ModifiedDelegate ad;
+        private SymbolChangedDelegate af;
+        private SymbolChangedDelegate ae;
         public bool ImportDB
         {
             get
@@ -107,11 +106,11 @@ namespace ElveRo.PG5.SymbolDB
                 m_bAddToGlobal = value;
             }
         }
-        private ShowErrorMsgDelegate ErrorMsgEvent;
-        private MethodInvoker m_ErrorListFiller;
-        private DeleteErrorMsgDelegate DeleteErrorMsgEvent;
-        private SelectSymbolDelegate SelectSymbolEvent;
-        private ShowStatusMsgDelegate ShowStatusMsgEvent;
+        private ShowErrorMsgDelegate ag;
+        private MethodInvoker ah;
+        private DeleteErrorMsgDelegate ai;
+        private SelectSymbolDelegate aj;
+        private ShowStatusMsgDelegate ak;
         private bool m_bDisableEvents;
 
         [NonSerialized]

@@ -5,10 +5,7 @@ using System.Data;
 using System.Text;
 using System.IO;
 
-using ElveRo.Util;
 using ElveRo.PG5.SymbolManager;
-using ElveRo.PG5.Communication;
-using ElveRo.PG5.Message;
 using System.Drawing;
 
 namespace ElveRo.PG5.SymbolDB

@@ -1045,9 +1045,9 @@ namespace ElveRo.PG5.SymbolDB
 		/// <param name="ID">Symbol ID.</param>
 		public void SymbolSelectedHandler(int ID)
 		{
-			if (ac != null)
+			if (SymbolSelectedEvent != null)
 			{
-				ac(ID, 0);
+				SymbolSelectedEvent(ID, 0);
 			}
 		}
 

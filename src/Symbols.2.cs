@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using ElveRo.PG5.Build;
 using ElveRo.PG5.LanguageManagement;
-using ElveRo.PG5.ProjectRepository;
-using ElveRo.PG5.SrmProject;
 using ElveRo.PG5.SymbolManager;
 
 namespace ElveRo.PG5.SymbolDB

@@ -852,7 +852,7 @@ namespace ElveRo.PG5.SymbolDB
             DataRow[] aRow = this.SymbolTable.Select(filter);
             if (aRow.Length > 0)
             {
-                if ((int)aRow[0]["ScopeID"] == (int)SBB.SBCompiler.Symboltype.Extern)
+                if ((int)aRow[0]["ScopeID"] == (int)Symbols.Scopes.External)
                 {
                     return true;
                 }
@@ -1008,9 +1008,9 @@ namespace ElveRo.PG5.SymbolDB
         #region UNDO
         private void DisplayUNDORow(DataRow dr, string UpdatedCol, int session)
         {
-            if (al != null)
+            if (DisplayUndoEvent != null)
             {
-                al(dr, UpdatedCol, session);
+                DisplayUndoEvent(dr, UpdatedCol, session);
             }           
         }
 

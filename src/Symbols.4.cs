@@ -398,7 +398,7 @@ namespace ElveRo.PG5.SymbolDB
         /// message, but its Internal flag stays as it was. Exceptions while adding a row are
         /// swallowed.
         /// </summary>
-        public void FillSymErrorTable(int p_ID, string p_column, string p_msg, int p_ErrorID, bool p_bInternal)
+        public void FillSymErrorTable(int p_ID, string p_column, string p_msg, long p_ErrorID, bool p_bInternal)
         {
             string fil = String.Format("SymbolID = {0} AND ColName LIKE '{1}'", p_ID.ToString(), p_column);
             DataRow[] row = this.SymbolErrorTable.Select(fil);

@@ -936,8 +936,6 @@ namespace ElveRo.PG5.SymbolDB {
 
         private bool m_bDisableUpdateCheck = false;
 
-        AddressList _addressList;
-
         string sExportPath;
 
         private SymbolTableDataTable tableSymbolTable;
