@@ -66,11 +66,16 @@ namespace ElveRo.PG5.Remotable
 		}
 
 		/// <summary>
-		/// Asks for the global table of a project; in this process it must already be open in an
+		/// Raised when an editor asks for the global table of a project; the host opens it in an
 		/// editor connected to the server.
 		/// </summary>
+		public static event Action<string> GlobalTableRequested;
+
+		/// <summary> Asks the host to open the global table of a project. </summary>
 		public void OpenGlobalTable(string project)
 		{
+			if (GlobalTableRequested != null)
+				GlobalTableRequested(project);
 		}
 
 		private static object Copy(object value)
