@@ -73,7 +73,6 @@ namespace ElveRo.PG5.SymbolDB {
         /// in the list is the auto-increment key, a primary key when p_bKey is set.
         /// </summary>
         private static void AddColumns(DataTable table, bool p_bKey, params object[] columns) {
-            table.Namespace = "http://tempuri.org/Symbols.xsd";
             for (int i = 0; i < columns.Length; i += 3) {
                 DataColumn column = table.Columns.Add((string)columns[i], (Type)columns[i + 1]);
                 if (columns[i + 2] != null) {

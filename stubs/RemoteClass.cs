@@ -24,13 +24,6 @@ namespace ElveRo.PG5.Remotable
 				s_Handlers.Add(p_Owner);
 		}
 
-		/// <summary> Disconnects the editor. </summary>
-		public void Close()
-		{
-			lock (s_Handlers)
-				s_Handlers.Remove(m_Owner);
-		}
-
 		private List<IMessageHandler> Others()
 		{
 			lock (s_Handlers)

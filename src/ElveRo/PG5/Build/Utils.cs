@@ -41,32 +41,37 @@ namespace ElveRo.PG5.Build
 			{
 				scanner.GetTokenString(ref sToken);
 				sToken = sToken.Trim();
-				bool bIsOperand = token == ScannerToken.TOK_SYMBOL || token == ScannerToken.TOK_INT_NUMBER ||
-					token == ScannerToken.TOK_HEX_NUMBER || token == ScannerToken.TOK_BIN_NUMBER || token == ScannerToken.TOK_FLOAT_NUMBER;
-				if (bIsOperand && bOperand)
-					return "2103: operator expected";
-				if (token == ScannerToken.TOK_SYMBOL && Sasm52.PcdIsSymbolValid(sToken.TrimStart('.'), true) != 0 && Sasm52.PcdIsInternalSymbolValid(sToken, false) != 0)
-					return "2104: invalid symbol '" + sToken + "'";
-				if (!bIsOperand && sToken == "(")
+				if (token == ScannerToken.TOK_SYMBOL || token == ScannerToken.TOK_INT_NUMBER || token == ScannerToken.TOK_HEX_NUMBER ||
+					token == ScannerToken.TOK_BIN_NUMBER || token == ScannerToken.TOK_FLOAT_NUMBER)
+				{
+					if (bOperand)
+						return "2103: operator expected";
+					if (token == ScannerToken.TOK_SYMBOL && Sasm52.PcdIsSymbolValid(sToken.TrimStart('.'), true) != 0 && Sasm52.PcdIsInternalSymbolValid(sToken, false) != 0)
+						return "2104: invalid symbol '" + sToken + "'";
+					bOperand = true;
+				}
+				else if (sToken == "(")
 				{
 					if (bOperand)
 						return "2103: operator expected";
 					iDepth++;
 				}
-				else if (!bIsOperand && sToken == ")")
+				else if (sToken == ")")
 				{
 					if (!bOperand || --iDepth < 0)
 						return "2105: unexpected ')'";
-					continue;
 				}
-				else if (!bIsOperand && (token == ScannerToken.TOK_PLUS || token == ScannerToken.TOK_MULTIPLY || token == ScannerToken.TOK_DIVIDE || sToken == "-"))
+				else if (token == ScannerToken.TOK_PLUS || sToken == "-" || token == ScannerToken.TOK_MULTIPLY || token == ScannerToken.TOK_DIVIDE)
 				{
-					if (!bOperand && sToken != "-" && token != ScannerToken.TOK_PLUS)
+					// '+' and '-' may also stand before an operand
+					if (!bOperand && token != ScannerToken.TOK_PLUS && sToken != "-")
 						return "2106: operand expected";
+					bOperand = false;
 				}
-				else if (!bIsOperand)
+				else
+				{
 					return "2107: invalid character '" + sToken + "'";
-				bOperand = bIsOperand;
+				}
 			}
 			if (iDepth != 0 || !bOperand)
 				return "2106: operand expected";

@@ -23,11 +23,9 @@ namespace ElveRo.PG5.LanguageManagement
 	{
 		private static string s_sLanguage = "en";
 		private static Dictionary<string, Dictionary<string, string>> s_Texts = new Dictionary<string, Dictionary<string, string>>();
-		private object m_Owner;
-
+		/// <param name="p_Owner">object whose texts are given</param>
 		public LanguageManager(object p_Owner)
 		{
-			m_Owner = p_Owner;
 		}
 
 		/// <summary> Language of the texts, e.g. "en". </summary>
