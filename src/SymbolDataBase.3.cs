@@ -175,7 +175,7 @@ namespace ElveRo.PG5.SymbolDB
 
         public string GetGroupFormatString()
         {
-            return "ID\tFullName\tName\tDescription\tBlockID\tSource\tReadOnly\tFullName\tOwnerID\n";
+            return "ID\tFullName\tName\tDescription\tBlockID\tSource\tReadOnly\tFullName\tGroupID\n";
         }
 
         public int AddDBItem(string pDBItems)

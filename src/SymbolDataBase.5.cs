@@ -200,8 +200,8 @@ namespace ElveRo.PG5.SymbolDB
                         }
                         if (!string.IsNullOrEmpty(sOldName))
                         {
-                            this.ae(p_ID, string.Format("{0}\t{1}\t{2}\t{3}", sOldName, "FullName", sOldName, drUpdate["FullName"].ToString()));
-                            if (this.m_bEnableCloseSymbolsChanged)
+                            if (this.ae != null) this.ae(p_ID, string.Format("{0}\t{1}\t{2}\t{3}", sOldName, "FullName", sOldName, drUpdate["FullName"].ToString()));
+                            if (this.m_bEnableCloseSymbolsChanged && this.ae != null)
                             {
                                 // An all-empty message follows the rename when that option is
                                 // enabled.

@@ -27,7 +27,7 @@ namespace ElveRo.PG5.SymbolDB
         private Symbols m_gDataSet;
         private Symbols m_mDataSet;
         private Symbols m_checkDataSet;
-		private string[] m_ParserFields;
+		private string[] m_ParserFields = cDefaultParser.Split(new char[] { '{', '}' });
         private bool m_bAddToGlobal;
         private bool CreateTagGroupWithPriority;
         private RemoteClass m_Comm;
@@ -249,7 +249,7 @@ namespace ElveRo.PG5.SymbolDB
             {
                 // Syncing with global symbols only happens once both this object and the data set
                 // are initialised.
-                bool bUpdate = _dbinited && m_DataSet.IsInitialized;
+                bool bUpdate = _dbinited && m_DataSet.Inited;
 
                 DataRow dr = ParseSymbol(m_DataSet, pSymbol, true, bUpdate);
                 if (dr != null)
@@ -445,9 +445,9 @@ namespace ElveRo.PG5.SymbolDB
             {
                 dr["ID"] = value;
             }
-            if (!p_pDataSet.IsInitialized)
+            if (!p_pDataSet.Inited)
             {
-                dr["New"] = 0;
+                dr["NewSym"] = 0;
             }
             if (p_bAddToTable)
             {

@@ -322,8 +322,8 @@ namespace ElveRo.PG5.SymbolDB
 		}
 		private string BlockToString(DataRow dr)
 		{
-			// The output is tab-separated, with a ';' in front of the comment field.
-			return String.Format("{0}\t{1}\t{2}\t{3}\t{4}\t;{5}"
+			// The output is tab-separated, with a ';' in front of the comment field, a line a block.
+			return String.Format("{0}\t{1}\t{2}\t{3}\t{4}\t;{5}\n"
 				, dr["ID"].ToString()
 				, dr["FullName"].ToString()
 				, dr["Type"].ToString()
@@ -570,7 +570,7 @@ namespace ElveRo.PG5.SymbolDB
 		/// </summary>
 		public void RemoveInfoMessage()
 		{
-			ai("0","0\t600");
+			if (ai != null) ai("0","0\t600");
 		}
 
 		/// <summary>
@@ -775,7 +775,7 @@ namespace ElveRo.PG5.SymbolDB
 				foreach (string sEvent in m_msgRemove)
 				{
 					string[] anEvent = sEvent.Split('\n');
-					ai(anEvent[0], anEvent[1]);
+					if (ai != null) ai(anEvent[0], anEvent[1]);
 				}
 				m_msgRemove.Clear();
 
@@ -820,7 +820,7 @@ namespace ElveRo.PG5.SymbolDB
 						}
 						else
 						{
-							ai(sError, sMsg);
+							if (ai != null) ai(sError, sMsg);
 						}
 
 						if (m_bCollectEvents == true)
@@ -850,7 +850,7 @@ namespace ElveRo.PG5.SymbolDB
 						}
 						else
 						{
-							ai(sError, sMsg);
+							if (ai != null) ai(sError, sMsg);
 						}
 					}
 				}
@@ -950,8 +950,8 @@ namespace ElveRo.PG5.SymbolDB
 			}
 			if (sID.Length > 0)
 			{
-				sID.Remove(sID.Length - 1, 0);
-				ag(sID.ToString(), sMsg.ToString());
+				sID.Remove(sID.Length - 1, 1);
+				if (ag != null) ag(sID.ToString(), sMsg.ToString());
 			}
 		}
 
@@ -1065,6 +1065,7 @@ namespace ElveRo.PG5.SymbolDB
 				DataRow[] syms = info.SymbolErrorTable.Select(string.Format("ID = {0}", p_ErrorID.ToString()));
 				if (syms.Length > 0)
 				{
+					bResult = true;
 					if ((int)syms[0]["ErrorID"] == 6021)
 					{
 						// special case hidden folders and symbols 
@@ -1402,9 +1403,9 @@ namespace ElveRo.PG5.SymbolDB
 					}
 					bName = !bName; 
 				}
-				// The new row is added only when its SymbolID exists in the symbol table, so the
-				// items must set SymbolID.
-				if (m_DataSet.SymbolTable.Rows.Find((int)newrow["SymbolID"]) != null)
+				// In a table with a SymbolID, the new row is added only when that symbol exists, so
+				// the items must set SymbolID.
+				if (!dt.Columns.Contains("SymbolID") || m_DataSet.SymbolTable.Rows.Find((int)newrow["SymbolID"]) != null)
 				{
 					dt.Rows.Add(newrow);
 					iRow = (int)newrow["ID"];

@@ -928,6 +928,7 @@ namespace ElveRo.PG5.SymbolDB
                 string action = aRows[0]["Action"].ToString();//last changed action
                 int session = (int)aRows[0]["SessionID"];
                 string sourcetbl = aRows[0]["SourceTable"].ToString();
+                bool bSyntaxCheck = m_bEnableSyntaxCheck;
                 m_bEnableSyntaxCheck = true;
                 // Entries are taken newest first, as long as they share the action and session of
                 // the newest entry. The first entry that differs ends the step, so one call
@@ -958,7 +959,7 @@ namespace ElveRo.PG5.SymbolDB
                     }                   
                 }
 
-                m_bEnableSyntaxCheck = false;
+                m_bEnableSyntaxCheck = bSyntaxCheck;
             }
             m_bUndoRedo = false;           
         }

@@ -32,8 +32,15 @@ namespace ElveRo.PG5.SymbolDB {
         #endregion
 
 		#region P/Invoke
-		[System.Runtime.InteropServices.DllImport("Kernel32.dll")] 
-		public static extern bool QueryPerformanceCounter(out long lpPerformanceCount); // high resolution timer
+		/// <summary>
+		/// The high resolution timer. Stopwatch reads Kernel32's QueryPerformanceCounter on Windows
+		/// and the system's monotonic clock where Kernel32.dll is missing (Mono).
+		/// </summary>
+		public static bool QueryPerformanceCounter(out long lpPerformanceCount)
+		{
+			lpPerformanceCount = System.Diagnostics.Stopwatch.GetTimestamp();
+			return true;
+		}
 		#endregion
 
         #region ThreadLock
@@ -566,9 +573,9 @@ namespace ElveRo.PG5.SymbolDB {
                 string typeString = row["TypeString"].ToString();
                 string[] types = typeString.Split( new char[]{','} );
                 foreach (string type in types) {
-                    FMediaTypes.Add(type.ToUpper(), row["Name"].ToString());
+                    FMediaTypes.Add(type.Trim().ToUpper(), row["Name"].ToString());
                     if ((bool)row["BlockType"]) {
-                        FBlockTypes.Add(type.ToUpper(), (int)row["ID"]);
+                        FBlockTypes.Add(type.Trim().ToUpper(), (int)row["ID"]);
                     }
                 }
             }
