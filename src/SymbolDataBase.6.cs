@@ -618,7 +618,7 @@ namespace ElveRo.PG5.SymbolDB
                     else
                     {
                         SendErrorMessageString(6314, 
-                                                         m_DataSet.m_languageManager.GetMessage("@" + 6313),
+                                                         m_DataSet.m_languageManager.GetMessage("@" + 6314),
                                                          true);
                     }
                     string sSavePath = Path.ChangeExtension(m_DataSet.FOwner, ".saiaddr");

@@ -867,7 +867,7 @@ namespace ElveRo.PG5.SymbolDB
         private uint m_PCDCONN;
         private AddressDB m_AddressDB;
         private bool m_bAddressMode;
-        private int iLastTimer;
+        private int iLastTimer = iLastTimerDefault;
         private DataRow[] m_SortedList;
         private Statistic m_StatDB;
         private int iLoadingTime;

@@ -166,20 +166,19 @@ namespace ElveRo.PG5.SymbolDB
                     if ((Boolean)dr["Clear"] || (Boolean)dr["Assign"])
                     {
                         // Symbols already inside the type's dynamic range (hDynStart X..Y, bounds
-                        // inclusive via the -1 offsets) are the candidates for reassignment,
+                        // inclusive via the -1 and +1 offsets) are the candidates for reassignment,
                         // ordered by name so repeated runs assign in the same order.
                         DataRow[] FreeRow = m_DataSet.SymbolTable.Select(String.Format("{0} AND LastAddress > {1} AND LastAddress < {2}",
                                                                                         (String)dr["Filter"],
                                                                                         ((Point)hDynStart[(String)dr["Type"]]).X - 1,
-                                                                                        ((Point)hDynStart[(String)dr["Type"]]).Y - 1), "FullName ASC");
+                                                                                        ((Point)hDynStart[(String)dr["Type"]]).Y + 1), "FullName ASC");
 
                         // Symbols outside the dynamic range keep their addresses; sorted by
-                        // address so the assign loop can step past them one by one. The upper
-                        // bound here is Y - 1, so a symbol at exactly Y - 1 lands in both sets.
+                        // address so the assign loop can step past them one by one.
                         DataRow[] UsedRow = m_DataSet.SymbolTable.Select(String.Format("{0} AND ( LastAddress < {1} OR LastAddress > {2})",
                                                                                         (String)dr["Filter"],
-                                                                                        ((Point)hDynStart[(String)dr["Type"]]).X - 1,
-                                                                                        ((Point)hDynStart[(String)dr["Type"]]).Y - 1), "LastAddress ASC");
+                                                                                        ((Point)hDynStart[(String)dr["Type"]]).X,
+                                                                                        ((Point)hDynStart[(String)dr["Type"]]).Y), "LastAddress ASC");
 
                         if ((Boolean)dr["Clear"])
                         {
@@ -218,6 +217,16 @@ namespace ElveRo.PG5.SymbolDB
                                 {
                                     while (true)
                                     {
+                                        // Running past Last aborts the whole method with error
+                                        // 6036, leaving already assigned rows changed and the
+                                        // remaining range rows untouched; updates are
+                                        // re-enabled before returning.
+                                        if (iStart > iEnd)
+                                        {
+                                            m_DataSet.FillSymErrorTable(0, "Expression", "", 6036, false);
+                                            this.EnableUpdate(true);
+                                            return;
+                                        }
                                         // An occupied block starting exactly at iStart is skipped
                                         // over by its array size; iMaxUsed records the first
                                         // address after it only if nothing was set yet.
@@ -252,16 +261,6 @@ namespace ElveRo.PG5.SymbolDB
                                                 if (iMaxUsed == -1) iMaxUsed = iStart;
 
                                                 break;
-                                            }
-                                            // Running past Last aborts the whole method with error
-                                            // 6036, leaving already assigned rows changed and the
-                                            // remaining range rows untouched; updates are
-                                            // re-enabled before returning.
-                                            if (iStart > iEnd)
-                                            {
-                                                m_DataSet.FillSymErrorTable(0, "Expression", "", 6036, false);
-                                                this.EnableUpdate(true);
-                                                return;
                                             }
                                         }
                                     }

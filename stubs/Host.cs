@@ -1,6 +1,6 @@
 // Stand-ins for the programming tool's installation and its help viewer, which are not rebuilt:
-// the tool's folders are the library's own folder and the user's local application data; window
-// placements are kept for the running process; a help topic is written to the trace.
+// the tool's folders are the running application's folder and the user's local application data;
+// window placements are kept for the running process; a help topic is written to the trace.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -24,7 +24,7 @@ namespace ElveRo.PG5
 
 		public static string GetLanverexPG5ApplicationDirectory()
 		{
-			return Path.GetDirectoryName(typeof(LanverexLib).Assembly.Location);
+			return AppDomain.CurrentDomain.BaseDirectory;
 		}
 
 		public static void RestoreWindowPlacement(Form form, string appName, string formName, bool bSize)
