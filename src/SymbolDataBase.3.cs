@@ -434,9 +434,10 @@ namespace ElveRo.PG5.SymbolDB
                     this.m_Comm.OpenGlobalTable(sProject);
                     TimeSpan span = (TimeSpan)(DateTime.Now - now);
                     num = (span.Seconds * 0x3e8) + span.Milliseconds;
+                    flag = true;
                     if (bOpen)
                     {
-                        this.CreateLocalCopy(ref this.m_DataSet, sProject);
+                        flag = this.CreateLocalCopy(ref this.m_DataSet, sProject);
                     }
                     span = (TimeSpan)(DateTime.Now - now);
                     num2 = (span.Seconds * 0x3e8) + span.Milliseconds;

@@ -110,18 +110,23 @@ namespace ElveRo.PG5.Build
 		}
 
 		/// <summary>
-		/// Lists the files of a project or device: every file in the folder of its project file
-		/// and in the folders below.
+		/// Lists the files of a device: its project file, an INI file, names them in the section
+		/// [Files] as File0, File1, ..., relative to the project file's folder.
 		/// </summary>
-		/// <returns>false when the folder does not exist</returns>
+		/// <returns>false when the project file does not exist</returns>
 		public static bool GetDeviceFilesList(string saia5pcFile, out string[] files)
 		{
-			files = new string[0];
-			string sDir = Path.GetDirectoryName(saia5pcFile);
-			if (string.IsNullOrEmpty(sDir) || !Directory.Exists(sDir))
-				return false;
-			files = Directory.GetFiles(sDir, "*", SearchOption.AllDirectories);
-			return true;
+			List<string> list = new List<string>();
+			IniFile ini = new IniFile();
+			bool bRead = ini.Read(saia5pcFile);
+			string sFile = ini.GetEntryValue("Files", "File0");
+			while (!string.IsNullOrEmpty(sFile))
+			{
+				list.Add(Path.Combine(Path.GetDirectoryName(saia5pcFile), sFile));
+				sFile = ini.GetEntryValue("Files", "File" + list.Count);
+			}
+			files = list.ToArray();
+			return bRead;
 		}
 	}
 }
