@@ -618,7 +618,7 @@ namespace ElveRo.PG5.SymbolDB
                 {
                     obj2 = (rgObj[0] as ArrayList)[0];
                 }
-                else if (rgObj[0] is Symbols)
+                else if (rgObj[0] is bool)
                 {
                     obj2 = rgObj[0];
                 }

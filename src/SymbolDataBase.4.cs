@@ -734,9 +734,7 @@ namespace ElveRo.PG5.SymbolDB
                             }
                             SymbolNameChangedMessage(dr, sb.ToString());
                         }
-                        // Updates are switched off on the shared data set above but switched back
-                        // on here on the local data set.
-                        m_DataSet.SetUpdate(true);
+                        m_mDataSet.SetUpdate(true);
                         if (m_bEnableCloseSymbolsChanged && ae != null)
                             ae(0, string.Format("\t\t\t"));
                     }

@@ -313,9 +313,7 @@ namespace ElveRo.PG5.SymbolDB
                                 }
                                 else
                                 {
-                                    // The new group is always added to the main data set, even
-                                    // when p_DataSet is the module data set.
-                                    iGroupID = this.m_DataSet.AddGroupI(p_dr["FullName"].ToString(),
+                                    iGroupID = p_DataSet.AddGroupI(p_dr["FullName"].ToString(),
                                         "",
                                         -1, 
                                         false, 
