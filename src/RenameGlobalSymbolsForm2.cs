@@ -151,7 +151,7 @@ namespace ElveRo.PG5.SymbolDB
 		/// <summary>
 		/// Scans the symbol's own error rows and then each enclosing group, following GroupID until
 		/// it reaches -1 or a missing group row. Group errors are stored under Symbols.GROUP_OFFSET
-		/// + groupID.
+		/// + groupID. Returns the first fatal error ID found, or 0.
 		/// </summary>
 		public int SymbolHasFatalError(int ID)
 		{
@@ -175,7 +175,7 @@ namespace ElveRo.PG5.SymbolDB
 					break;
 				}
 				if (bFatal)
-					break;
+					return (int)row["ErrorID"];
 			}
 
 			// Look for a symbol with the same name in a group, with
@@ -212,7 +212,7 @@ namespace ElveRo.PG5.SymbolDB
 							break;
 						}
 						if (bGroupFatal)
-							break;
+							return error;
 					}
 					groupID = (int)groupRow["GroupID"];
 				}

@@ -873,6 +873,8 @@ namespace ElveRo.PG5.SymbolDB
                             this.m_scanner.GetTokenString(ref s);
                             if ((token == ScannerToken.IdentifierToken) && (s != null))
                             {
+                                // An identifier that is not renamed below is kept as it is.
+                                int iLength = builder.Length;
                                 int startIndex = s.IndexOf(lastSymbolName);
                                 int length = lastSymbolName.Length;
                                 if (((s.Length <= lastSymbolName.Length) || (startIndex <= 0) || (s[startIndex - 1] == '.')) && (((startIndex + length) >= s.Length) || (s[startIndex + length] == '.')))
@@ -920,6 +922,10 @@ namespace ElveRo.PG5.SymbolDB
                                             }
                                         }
                                     }
+                                }
+                                if (builder.Length == iLength)
+                                {
+                                    builder.Append(s);
                                 }
                             }
                             else
