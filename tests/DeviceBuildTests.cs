@@ -1,6 +1,5 @@
 using System.Data;
 using System.IO;
-using ElveRo.PG5.Remotable;
 using ElveRo.PG5.SymbolDB;
 using Xunit;
 
@@ -28,26 +27,11 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			return dir;
 		}
 
-		private static SymbolDataBase Open(string owner, bool shared, params string[] lines)
-		{
-			SymbolDataBase db = new SymbolDataBase();
-			db.Init(!shared);
-			db.SetOwner(owner, shared);
-			db.SetCommObject(new RemoteClass(db));
-			db.SetSymbolParser("{FullName};{Type};{Expression};{ScopeID};{Comment}\r\n");
-			foreach (string line in lines)
-			{
-				db.Insert(line + "\r\n");
-			}
-			db.SetInitialized();
-			return db;
-		}
-
 		private static SymbolDataBase OpenModule(string dir)
 		{
 			string device = Path.Combine(dir, "Device1.pcd");
-			Open(device, true, "Pub1;R;2100;1;public of the device");
-			SymbolDataBase db = Open(Path.Combine(dir, "m1.src"), false,
+			SymbolDataBaseTests.Open(device, true, "Pub1;R;2100;1;public of the device");
+			SymbolDataBase db = SymbolDataBaseTests.Open(Path.Combine(dir, "m1.src"), true,
 				"Motor;F;;3;motor", "Speed;R;;1;speed", "Level;R;;2;external", "Spare;F;;3;unused",
 				";F;50;3;used absolute", ";F;51;3;unused absolute", "Extra;F;;3;not linked");
 			Assert.True(db.SignUpProject(device));
@@ -79,8 +63,8 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		{
 			string dir = MakeDevice();
 			string device = Path.Combine(dir, "Device1.pcd");
-			Open(device, true, "Pub1;R;2100;1;public of the device");
-			SymbolDataBase db = Open(Path.Combine(dir, "other.src"), false, "X1;R;1;0;x");
+			SymbolDataBaseTests.Open(device, true, "Pub1;R;2100;1;public of the device");
+			SymbolDataBase db = SymbolDataBaseTests.Open(Path.Combine(dir, "other.src"), true, "X1;R;1;0;x");
 
 			Assert.True(db.OpenProject(device));
 			Assert.Equal("Pub1", db.Select("", "", "{FullName}"));

@@ -11,16 +11,7 @@ namespace ElveRo.PG5.SymbolDB.Tests
 
 		private SymbolDataBase Open(string module, params string[] lines)
 		{
-			SymbolDataBase db = new SymbolDataBase();
-			db.Init(true);
-			db.SetOwner(Path.Combine(m_Dir, module), false);
-			db.SetSymbolParser("{FullName};{Type};{Expression};{ScopeID};{Comment}\r\n");
-			foreach (string line in lines)
-			{
-				db.Insert(line + "\r\n");
-			}
-			db.SetInitialized();
-			return db;
+			return SymbolDataBaseTests.Open(Path.Combine(m_Dir, module), false, lines);
 		}
 
 		/// <summary> Renames three public symbols; Valve's new name has a fatal error from the assembler. </summary>

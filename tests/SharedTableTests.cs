@@ -26,17 +26,7 @@ namespace ElveRo.PG5.SymbolDB.Tests
 
 		private SymbolDataBase Open(string file, params string[] lines)
 		{
-			SymbolDataBase db = new SymbolDataBase();
-			db.Init(true);
-			db.SetOwner(Path.Combine(m_Dir, file), false);
-			db.SetCommObject(new RemoteClass(db));
-			db.SetSymbolParser("{FullName};{Type};{Expression};{ScopeID};{Comment}\r\n");
-			foreach (string line in lines)
-			{
-				db.Insert(line + "\r\n");
-			}
-			db.SetInitialized();
-			return db;
+			return SymbolDataBaseTests.Open(Path.Combine(m_Dir, file), true, lines);
 		}
 
 		private static DataRow Row(DataSet set, string fullName)

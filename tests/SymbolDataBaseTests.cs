@@ -10,12 +10,24 @@ namespace ElveRo.PG5.SymbolDB.Tests
 	{
 		private const string Format = "{FullName};{Type};{Expression};{ScopeID};{Comment}\r\n";
 
-		/// <summary> A database of a module, loaded from the lines as the editor does it. </summary>
-		internal static SymbolDataBase Load(params string[] lines)
+		private static SymbolDataBase Load(params string[] lines)
+		{
+			return Open(Path.Combine(Path.GetTempPath(), "proj", "dev", "mod1.src"), false, lines);
+		}
+
+		/// <summary>
+		/// A database of a file, loaded from the lines as the editor does it; with bServer it is
+		/// connected to the message server.
+		/// </summary>
+		internal static SymbolDataBase Open(string owner, bool bServer, params string[] lines)
 		{
 			SymbolDataBase db = new SymbolDataBase();
 			db.Init(true);
-			db.SetOwner(Path.Combine(Path.GetTempPath(), "proj", "dev", "mod1.src"), false);
+			db.SetOwner(owner, false);
+			if (bServer)
+			{
+				db.SetCommObject(new ElveRo.PG5.Remotable.RemoteClass(db));
+			}
 			Assert.Equal(0, db.SetSymbolParser(Format));
 			foreach (string line in lines)
 			{
