@@ -85,6 +85,23 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		}
 
 		[Fact]
+		public void DefaultValuesAndIndexPlaceholdersAreFilledInAndClearEmpties()
+		{
+			SymbolDataBase db = new SymbolDataBase();
+			db.Init(true);
+			db.SetSymbolParser(Format);
+			db.SetDefaultValue("Comment=default");
+
+			db.Insert("Sig_#;F;{10+#};0;x\r\n");
+			db.SetInitialized();
+			db.EvaluateIndex(3);
+
+			Assert.Equal("Sig_3;13;default\n", db.Select("", "", "{FullName};{Expression};{Comment}\n"));
+			db.Clear();
+			Assert.Equal(0, db.GetSymbolCount());
+		}
+
+		[Fact]
 		public void CommentWithPriorityAddsThePriorityTag()
 		{
 			SymbolDataBase db = new SymbolDataBase();
