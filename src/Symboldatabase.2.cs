@@ -869,13 +869,11 @@ namespace ElveRo.PG5.SymbolDB
 			if ((int)p_error["SymbolID"] >= Symbols.GROUP_OFFSET)
 			{
 				bGroup = true;
-				if (m_mDataSet != null) symbol = m_mDataSet.GroupTable.FindByID((int)p_error["SymbolID"] - Symbols.GROUP_OFFSET);
-				else	symbol = m_DataSet.GroupTable.FindByID((int)p_error["SymbolID"] - Symbols.GROUP_OFFSET);
+				symbol = ((Symbols)p_error.Table.DataSet).GroupTable.FindByID((int)p_error["SymbolID"] - Symbols.GROUP_OFFSET);
 			}
 			else
 			{
-				if (m_mDataSet != null) symbol = m_mDataSet.SymbolTable.FindByID((int)p_error["SymbolID"]);
-				else	symbol = m_DataSet.SymbolTable.FindByID((int)p_error["SymbolID"]);
+				symbol = ((Symbols)p_error.Table.DataSet).SymbolTable.FindByID((int)p_error["SymbolID"]);
 			}
 
 			string msgdisp = "";
@@ -1060,9 +1058,14 @@ namespace ElveRo.PG5.SymbolDB
 			bool bResult = false;
 			try
 			{
-				Symbols info = (m_mDataSet == null) ? m_DataSet : m_mDataSet;
-
+				// The main set's errors come first, as in ShowSymbolErrors, then the module set's.
+				Symbols info = m_DataSet;
 				DataRow[] syms = info.SymbolErrorTable.Select(string.Format("ID = {0}", p_ErrorID.ToString()));
+				if (syms.Length == 0 && m_mDataSet != null)
+				{
+					info = m_mDataSet;
+					syms = info.SymbolErrorTable.Select(string.Format("ID = {0}", p_ErrorID.ToString()));
+				}
 				if (syms.Length > 0)
 				{
 					bResult = true;

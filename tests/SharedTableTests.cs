@@ -67,6 +67,24 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		}
 
 		[Fact]
+		public void ErrorsOfTheMainSetAreShownAndSelectedWhileAModuleSetIsOpen()
+		{
+			Open("common.sfc", "Shared1;F;100;1;a");
+			SymbolDataBase module = Open("m1.src", "1bad;F;;3;bad");
+			module.OpenModule(Path.Combine(m_Dir, "common.sfc"));
+			string shown = null;
+			int selected = 0;
+			module.ShowErrorMsgEvent += (ids, msg) => shown = msg;
+			module.SelectSymbolEvent += (id, column) => selected = id;
+
+			module.ShowSymbolErrors();
+
+			Assert.StartsWith("1\t1\t1bad\t", shown);
+			Assert.True(module.SelectFirstSymbolError());
+			Assert.Equal(1, selected);
+		}
+
+		[Fact]
 		public void AnnouncedDatabaseReplacesTheCopiesOfItsFile()
 		{
 			SymbolDataBase old = Open("common.sfc", "Old;R;1;1;old");
