@@ -147,6 +147,19 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		}
 
 		[Fact]
+		public void InAddressModeTwoSymbolsOfATypeMayNotShareAnAddress()
+		{
+			SymbolDataBase db = Open(NewDirectory());
+			db.AddressMode = true;
+
+			db.Update("FullName = 'Reg2'", "Expression=100");
+			db.Update("FullName = 'Flag2'", "Expression=100");
+
+			Assert.Single(((Symbols)db.GetDataSet()).SymbolErrorTable.Select("ErrorID = 6025"));
+			Assert.Equal("Reg2", db.Select("ID = " + ((Symbols)db.GetDataSet()).SymbolErrorTable.Select("ErrorID = 6025")[0]["SymbolID"], "", "{FullName}"));
+		}
+
+		[Fact]
 		public void StatisticCountsSymbolsPerTypeAndRange()
 		{
 			SymbolDataBase db = Open(NewDirectory());
