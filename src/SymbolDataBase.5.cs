@@ -313,7 +313,9 @@ namespace ElveRo.PG5.SymbolDB
                                 }
                                 else
                                 {
-                                    iGroupID = p_DataSet.AddGroupI(p_dr["FullName"].ToString(),
+                                    // The new group is always added to the main data set, even
+                                    // when p_DataSet is the module data set.
+                                    iGroupID = this.m_DataSet.AddGroupI(p_dr["FullName"].ToString(),
                                         "",
                                         -1, 
                                         false, 

@@ -85,6 +85,22 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		}
 
 		[Fact]
+		public void RenamingAGroupOfTheModuleSetLeavesItsUpdatesOn()
+		{
+			SymbolDataBase shared = Open("common.sfc", "Plant.Motor;F;100;1;motor");
+			SymbolDataBase module = Open("m1.src", "Plant.Motor;F;;2;extern");
+			module.OpenModule(Path.Combine(m_Dir, "common.sfc"));
+			Symbols set = (Symbols)module.GetModuleDataSet();
+			set.FUserSymbol = true;
+			set.SetUpdate(true);
+
+			set.GroupTable.Select("FullName = 'Plant'")[0]["Name"] = "Works";
+
+			Assert.True(set.Update);
+			Assert.Equal("Works.Motor=motor", Names(shared.GetDataSet()));
+		}
+
+		[Fact]
 		public void AnnouncedDatabaseReplacesTheCopiesOfItsFile()
 		{
 			SymbolDataBase old = Open("common.sfc", "Old;R;1;1;old");
