@@ -101,6 +101,20 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		}
 
 		[Fact]
+		public void ARenameReachesEveryEditorAlsoPastOneWithoutAChangeHandler()
+		{
+			SymbolDataBase shared = Open("common.sfc", "Motor;F;100;1;motor");
+			SymbolDataBase quiet = Open("common.sfc", "Motor;F;100;1;motor");
+			SymbolDataBase last = Open("common.sfc", "Motor;F;100;1;motor");
+			last.SymbolChangedEvent += (id, info) => { };
+
+			Row(shared.GetDataSet(), "Motor")["Name"] = "Pump";
+
+			Assert.Equal("Pump=motor", Names(quiet.GetDataSet()));
+			Assert.Equal("Pump=motor", Names(last.GetDataSet()));
+		}
+
+		[Fact]
 		public void AnnouncedDatabaseReplacesTheCopiesOfItsFile()
 		{
 			SymbolDataBase old = Open("common.sfc", "Old;R;1;1;old");
