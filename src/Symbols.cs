@@ -564,8 +564,8 @@ namespace ElveRo.PG5.SymbolDB {
         }
 
         /// <summary>
-        /// Each comma-separated entry of TypeString becomes an upper-case key; a repeated entry
-        /// across rows makes Add throw.
+        /// Each comma-separated entry of TypeString, trimmed, becomes an upper-case key; a repeated
+        /// entry across rows makes Add throw.
         /// </summary>
         public void FillHashTables() {
             DataRow[] rows = TypeTable.Select();

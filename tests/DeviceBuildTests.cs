@@ -49,8 +49,8 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			Assert.Equal("Motor=120 Speed=2005 Level=0 Spare=0 =50 =51 Extra=0 ",
 				db.Select("", "ID", "{FullName}={Address}{Expression} "));
 			db.SetModified(false);
-			Assert.Equal("Level Spare =51 Extra ", string.Join(" ", db.GetDeleteUnusedSymbols().ConvertAll(id =>
-				db.Select("ID = " + id, "", "{FullName}={Expression}").TrimEnd('='))) + " ");
+			string unused = string.Join(",", db.GetDeleteUnusedSymbols());
+			Assert.Equal("Level= Spare= =51 Extra= ", db.Select("ID IN (" + unused + ")", "ID", "{FullName}={Expression} "));
 			Assert.True(db.LoadSymbolErrors());
 			DataRow error = ((Symbols)db.GetDataSet()).SymbolErrorTable.Rows[0];
 			Assert.Equal("Speed", db.Select("ID = " + error["SymbolID"], "", "{FullName}"));

@@ -25,6 +25,11 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			return db;
 		}
 
+		private static string OriginalName(SymbolDataBase db, int id)
+		{
+			return ((Symbols)db.GetDataSet()).SymbolTable.FindByID(id)["OriginalName"].ToString();
+		}
+
 		/// <summary> Clicks a button of the rename dialog once it is shown, and reads its rows. </summary>
 		private static int SaveWithDialog(SymbolDataBase db, string file, string button, out string rows)
 		{
@@ -76,15 +81,10 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			db.Options.DisplayRenameDialog = true;
 			Assert.Equal(0, SaveWithDialog(db, file, "buttonDontRename", out rows));
 			Assert.False(File.Exists(file));
-			Assert.Equal("Tap", Row(db, 3));
+			Assert.Equal("Tap", OriginalName(db, 3));
 			db = Renamed();
 			Assert.Equal(-1, SaveWithDialog(db, file, "buttonCancel", out rows));
-			Assert.Equal("Valve", Row(db, 3));
-		}
-
-		private static string Row(SymbolDataBase db, int id)
-		{
-			return ((Symbols)db.GetDataSet()).SymbolTable.FindByID(id)["OriginalName"].ToString();
+			Assert.Equal("Valve", OriginalName(db, 3));
 		}
 
 		[Fact]

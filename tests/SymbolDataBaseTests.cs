@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using ElveRo.PG5.Remotable;
 using ElveRo.PG5.SymbolDB;
 using Xunit;
 
@@ -26,7 +27,7 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			db.SetOwner(owner, false);
 			if (bServer)
 			{
-				db.SetCommObject(new ElveRo.PG5.Remotable.RemoteClass(db));
+				db.SetCommObject(new RemoteClass(db));
 			}
 			Assert.Equal(0, db.SetSymbolParser(Format));
 			foreach (string line in lines)
@@ -146,7 +147,7 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			db.AddGroup("Plant.Line1.Cell", "", "", -1, false);
 
 			Assert.True(db.DeleteEmptyGroup("Plant.Line1.Cell"));
-			Assert.Equal("1\tPlant\n", db.GetGroupItems("Deleted = 0", "ID").Replace("\tPlant\t\t-1\t\tFalse\tPlant\t-1", ""));
+			Assert.Equal("Plant", Assert.Single(Set(db).GroupTable.Select("Deleted = 0"))["FullName"]);
 			int id = db.AddGroupItem("Name=Extra;Description=x");
 			Assert.True(id > 0);
 			Assert.Equal(0, db.SetGroupItem("ID = " + id, "Description=y"));
@@ -198,7 +199,8 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			int used = (int)Row(db, "Used")["ID"];
 
 			Assert.True(db.AddReference("SymbolID=" + used + ";Usage=1") > 0);
-			Assert.Equal(1, db.UpdateReference("SymbolID = " + used, "Usage=2") + 1);
+			db.UpdateReference("SymbolID = " + used, "Usage=2");
+			Assert.EndsWith("\t2\n", db.GetReference("SymbolID = " + used, ""));
 			Assert.Equal(1, db.GetReferenceCount("SymbolID = " + used));
 			Assert.Equal(1, db.DeleteUnreferencedSymbols());
 			Assert.Equal(2, db.GetSymbolCount());
