@@ -220,32 +220,25 @@ namespace ElveRo.PG5.SymbolDB
 				// change the depth, so the matching ')' is found.
 				if (sReplace[i] == '(')
 				{
-					if (iBeginExpression > 0)
-					{
-						iBeginExpression++;
-					}
-					else
+					if (iBeginExpression == 0)
 					{
 						iIndex++;
 						if (iIndex == index)
 						{
-							iBeginExpression = 1;
 							iFirst = i;
 						}
 					}
+					iBeginExpression++;
 				}
 				else
 				{
 					if (sReplace[i] == ')')
 					{
-						if (iBeginExpression == 1)
+						iBeginExpression--;
+						if (iBeginExpression == 0 && iIndex == index)
 						{
 							iLast = i;
 							return true;
-						}
-						else
-						{
-							iBeginExpression--;
 						}
 					}
 				}

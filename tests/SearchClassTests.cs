@@ -15,6 +15,14 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		}
 
 		[Fact]
+		public void NestedParenthesesBeforeAPartOnlyChangeTheDepth()
+		{
+			SearchClass search = new SearchClass("A$B$", "((#*2))_($)", false, false);
+
+			Assert.Equal("6_5", search.ReplaceString("A3B5"));
+		}
+
+		[Fact]
 		public void IgnoreCaseMatchesOtherCase()
 		{
 			SearchClass search = new SearchClass("Sima$", "Symbol(##+10)", true, false);
