@@ -266,8 +266,7 @@ namespace ElveRo.PG5.SymbolDB
 
 		public void CheckSymbols()
 		{
-			// The background check starts only once per instance, because bw is never reset here.
-			if (bw == null)
+			if (bw == null || !bw.IsBusy)
 			{
 				bw = new BackgroundWorker();
 				bw.DoWork += new DoWorkEventHandler(bw_DoWork);

@@ -794,7 +794,7 @@ namespace ElveRo.PG5.SymbolDB
 					// after the data set has been initialised.
 					SetFields(m_DataSet.SymbolTable, ref dr, delimiters, pSet);
                     if (m_DataSet.Inited)
-                        m_DataSet.CheckSymbol((int)dr["ID"], m_bAddressMode);
+                        CheckSymbol(dr, true);
 				}
 			}
 			catch (Exception e)

@@ -1029,7 +1029,7 @@ namespace ElveRo.PG5.SymbolDB
 		/// </summary>
 		public void ClearExternalErrors()
 		{
-			DataRow[] rows = m_DataSet.SymbolErrorTable.Select("Internal = True");
+			DataRow[] rows = m_DataSet.SymbolErrorTable.Select("Internal = False");
 			foreach (DataRow dataRow in rows)
 			{
 				m_DataSet.SymbolErrorTable.Rows.Remove(dataRow);

@@ -463,7 +463,8 @@ namespace ElveRo.PG5.SymbolDB
                 // A forced scope returns false, even though no hard error returned earlier.
                 if (bScopeForced == false)
                 {
-                    ClearSymErrorTableforID((int)p_dr["ID"], "Name");
+                    if (bAddError)
+                        ClearSymErrorTableforID((int)p_dr["ID"], "Name");
                     return true;
                 }
             }

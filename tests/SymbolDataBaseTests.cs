@@ -239,6 +239,35 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		}
 
 		[Fact]
+		public void ClearingExternalErrorsKeepsTheCheckersOwn()
+		{
+			SymbolDataBase db = Load("2bad;R;1;0;a", "Good;R;2;0;b");
+			db.AddSymbolError((int)Row(db, "Good")["ID"], "Line", "line 12: undefined", 6022);
+
+			db.ClearExternalErrors();
+
+			Assert.Equal(new List<int> { 6007 }, Errors(db, "2bad"));
+			Assert.Empty(Errors(db, "Good"));
+		}
+
+		[Fact]
+		public void EachCallOfCheckSymbolsChecksAgain()
+		{
+			SymbolDataBase db = Load("Alpha;R;1;0;a", "Beta;R;2;0;b");
+			db.EnableSyntaxCheck(false);
+			foreach (string name in new string[] { "1bad", "2bad" })
+			{
+				Row(db, name == "1bad" ? "Alpha" : "Beta")["Name"] = name;
+				db.CheckSymbols();
+				for (int i = 0; i < 100 && Errors(db, name).Count == 0; i++)
+				{
+					System.Threading.Thread.Sleep(50);
+				}
+				Assert.Equal(new List<int> { 6007 }, Errors(db, name));
+			}
+		}
+
+		[Fact]
 		public void ErrorsAreShownAndSelectedThroughTheEventsOrQuietlyWithoutThem()
 		{
 			SymbolDataBase db = Load("1bad;R;1;0;a", "Twice;R;2;0;b", "Twice;R;3;0;c");
@@ -267,6 +296,24 @@ namespace ElveRo.PG5.SymbolDB.Tests
 
 			Assert.Equal(new List<int> { 6002 }, Errors(db, "Pub"));
 			Assert.Equal(new List<int> { 6002 }, Errors(other, "Pub"));
+			db.Update("FullName = 'Pub'", "Comment=again");
+			Assert.Equal(new List<int> { 6002 }, Errors(db, "Pub"));
+		}
+
+		[Fact]
+		public void RenameToANameOfTheCheckSetIsADuplicateUntilRenamedAgain()
+		{
+			SymbolDataBase other = Load("Shared;R;300;1;other", "Common;R;301;1;other");
+			other.SetOwner(Path.Combine(Path.GetTempPath(), "proj", "dev", "mod2.src"), false);
+			SymbolDataBase db = Load("Arr;R;200;1;mine", "Brr;R;201;1;mine");
+			db.SetCheckDataSet(other.GetDataSet());
+
+			Row(db, "Arr")["Name"] = "Shared";
+			db.Update("FullName = 'Brr'", "FullName=Common");
+			Assert.Equal(new List<int> { 6002 }, Errors(db, "Shared"));
+			Assert.Equal(new List<int> { 6002 }, Errors(db, "Common"));
+			db.Update("FullName = 'Shared'", "FullName=Free");
+			Assert.Empty(Errors(db, "Free"));
 		}
 
 		[Fact]
