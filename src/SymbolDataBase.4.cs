@@ -758,8 +758,8 @@ namespace ElveRo.PG5.SymbolDB
 
             string[] sElements = sItem.Split('\n');
             // iOffs starts at 3 for the first element line and is reset to 0 after the first row
-            // is added, so later lines read Name, Index, InitValue and Comment from fields 2, 3, 5
-            // and 6 instead of 5, 6, 8 and 9.
+            // is added, so later lines read Name, Index, Format, InitValue and Comment from fields
+            // 2, 3, 4, 5 and 6 instead of 5, 6, 7, 8 and 9.
             int iOffs = 3; //if 4 = Operand, if 3 = Element ... insertoperand relation 'has many' so no difference for elements!!!
             int iTemp = -1;
             foreach (string s in sElements)
@@ -776,6 +776,7 @@ namespace ElveRo.PG5.SymbolDB
                     // element gets index 0.
                     int.TryParse(s1[iOffs + 3], out iTemp);
                     dr1["Index"] = iTemp;
+                    dr1["Format"] = s1[iOffs + 4];
                     dr1["Comment"] = s1[iOffs + 6];
                     dr1["InitValue"] = s1[iOffs + 5];
                     dr1["SymbolID"] = SymID;

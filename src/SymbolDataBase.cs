@@ -486,6 +486,7 @@ namespace ElveRo.PG5.SymbolDB
                             }
                         }
                     }
+                    p_pDataSet.BuildTagString((int)dr["ID"]);
                 }
                 // In an update run, scope 2 rows are synced from the global symbol under the
                 // current module name.

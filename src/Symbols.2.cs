@@ -1072,6 +1072,7 @@ namespace ElveRo.PG5.SymbolDB
 
             drNewSym["Comment"] = p_sCmt;
             drNewSym["Expression"] = p_sExpr;
+            drNewSym["InitValue"] = p_sInit;
 
             /* We force uppercase, so CLASS names are always correct for VB */
             drNewSym["Type"] = p_sType.ToUpper();

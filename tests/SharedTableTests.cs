@@ -53,7 +53,7 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			Row(set, "Plant.Speed")["Comment"] = "new speed";
 			shared.AddGroup("Area", "", "", -1, false);
 			int data = shared.AddSymbol("Data", "DB", "4000", "", "", 1, -1, false);
-			shared.AddDBItem("SymbolID=" + data + ";Name=e1;Index=0;InitValue=5");
+			shared.AddDBItem("SymbolID=" + data + ";Name=e1;Index=0;Format=INT;InitValue=5");
 			shared.UpdateDBItems(false, data);
 			module.Insert("Plant.Level;R;300;1;level\r\n");
 
@@ -61,7 +61,7 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			Assert.Equal("Plant.Pump", Row(module.GetDataSet(), "Plant.Pump")["FullName"]);
 			Assert.Contains("Plant.Motor\tFullName\tPlant.Motor\tPlant.Pump", changes);
 			Assert.Single(((Symbols)module.GetModuleDataSet()).GroupTable.Select("FullName = 'Area'"));
-			Assert.Contains("\te1\t0\t\t5", module.GetModuleDBItems("", ""));
+			Assert.Contains("\te1\t0\tINT\t5", module.GetModuleDBItems("", ""));
 			Assert.Equal("300", Row(set, "Plant.Level")["Expression"]);
 			Assert.True(module.GetEditedFileState(Path.Combine(m_Dir, "common.sfc")));
 		}

@@ -107,13 +107,16 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		{
 			SymbolDataBase db = new SymbolDataBase();
 			db.Init(true);
-			db.SetSymbolParser(Format);
+			db.SetSymbolParser("{FullName};{Type};{Expression};{ScopeID};{Comment};{Tags}\r\n");
 			db.SetCreateTag(true);
 
-			int id = db.Insert("Pump;F;10;0;(3) pump\r\n");
+			int id = db.Insert("Pump;F;10;0;(3) pump;Safety\r\n");
+			db.Insert("Valve;F;11;0;(2) valve;\r\n");
 
 			DataRow tag = Set(db).TagTable.Select("Name = 'Prio3'")[0];
 			Assert.Single(Set(db).TagListTable.Select("SymbolID = " + id + " AND TagID = " + tag["ID"]));
+			Assert.Equal("Safety,Prio3", Row(db, "Pump")["Tags"]);
+			Assert.Equal("Valve\n", db.Select("Tags LIKE '%Prio2%'", "", "{FullName}\n"));
 		}
 
 		[Fact]
@@ -129,10 +132,10 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		public void DeleteMarksAndCompactRemoves()
 		{
 			SymbolDataBase db = Load("A;R;100;0;a");
-			int id = db.AddSymbol("B", "R", "101", "", "b", 0, -1, false);
+			int id = db.AddSymbol("B", "R", "101", "5", "b", 0, -1, false);
 
 			Assert.Equal(0, db.Update("FullName = 'B'", "Comment=changed;Expression=102"));
-			Assert.Equal("B;102;changed\n", db.Select("ID = " + id, "", "{FullName};{Expression};{Comment}\n"));
+			Assert.Equal("B;102;5;changed\n", db.Select("ID = " + id, "", "{FullName};{Expression};{InitValue};{Comment}\n"));
 			db.Delete("FullName = 'A'");
 			Assert.Equal(1, db.GetSymbolCount());
 			Assert.Equal(2, Set(db).SymbolTable.Rows.Count);
@@ -258,9 +261,9 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			foreach (string name in new string[] { "1bad", "2bad" })
 			{
 				Row(db, name == "1bad" ? "Alpha" : "Beta")["Name"] = name;
-				db.CheckSymbols();
 				for (int i = 0; i < 100 && Errors(db, name).Count == 0; i++)
 				{
+					db.CheckSymbols();
 					System.Threading.Thread.Sleep(50);
 				}
 				Assert.Equal(new List<int> { 6007 }, Errors(db, name));
