@@ -387,7 +387,7 @@ namespace ElveRo.PG5.SymbolDB
                 {
                     // References are updated before child names are rebuilt, so member symbols
                     // already point to the renamed group.
-                    UpdateRefSymbol(p_db, sOldName, drUpdate);
+                    UpdateRefSymbol(this.m_DataSet, sOldName, drUpdate);
                     if (string.Compare(drUpdate["FullName"].ToString(), sOldName) != 0)
                     {
                         // The leading segments of each member's dotted FullName are replaced by

@@ -499,7 +499,8 @@ namespace ElveRo.PG5.SymbolDB
                             m_mDataSet.FOwner = sFile;
                             m_DataSet.SetInited(false);
                             m_DataSet.SetUpdate(false);
-                            UpdateFromGlobal(false);
+                            if (m_gDataSet != null)
+                                UpdateFromGlobal(false);
                             EnableModuleEvents(true);
                             m_DataSet.SetUpdate(true);
                             m_DataSet.SetInited(true);

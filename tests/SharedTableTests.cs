@@ -64,6 +64,8 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			Assert.Contains("\te1\t0\tINT\t5", module.GetModuleDBItems("", ""));
 			Assert.Equal("300", Row(set, "Plant.Level")["Expression"]);
 			Assert.True(module.GetEditedFileState(Path.Combine(m_Dir, "common.sfc")));
+			((Symbols)set).GroupTable.Select("FullName = 'Plant'")[0]["Name"] = "Works";
+			Assert.Single(((Symbols)module.GetDataSet()).SymbolTable.Select("FullName = 'Works.Pump'"));
 		}
 
 		[Fact]
@@ -118,11 +120,14 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		public void AnnouncedDatabaseReplacesTheCopiesOfItsFile()
 		{
 			SymbolDataBase old = Open("common.sfc", "Old;R;1;1;old");
+			SymbolDataBase module = Open("m1.src", "Old;R;;2;extern");
+			module.OpenModule(Path.Combine(m_Dir, "common.sfc"));
 			SymbolDataBase current = Open("common.sfc", "New1;R;5;1;new", "New2;F;6;1;new");
 
 			current.SendUpdateMessage();
 
 			Assert.Equal("New1=new,New2=new", Names(old.GetDataSet()));
+			Assert.Equal("New1=new,New2=new", Names(module.GetModuleDataSet()));
 		}
 
 		[Fact]
