@@ -752,7 +752,7 @@ namespace ElveRo.PG5.SymbolDB
                         DataRow[] aUsedRows = m_DataSet.SymbolTable.Select(sFilter, "Address DESC");
                         if (aUsedRows.Length > 0)
                         {
-                            dr["First"] = (int)aUsedRows[0]["Address"] + 1;
+                            dr["First"] = (int)aUsedRows[0]["Address"] + GetArraySize(aUsedRows[0]);
                         }
                         else
                         {
@@ -847,7 +847,7 @@ namespace ElveRo.PG5.SymbolDB
             for (int i = 0; i < m_DataSet.SymbolTable.Rows.Count; i++)
             {
                 m_DataSet.SymbolTable.Rows[i]["UID"] = "99";
-                m_DataSet.SymbolTable.Rows[i]["LastAddress"] = (int)m_DataSet.SymbolTable.Rows[i]["Address"];
+                m_DataSet.SymbolTable.Rows[i]["LastAddress"] = m_DataSet.SymbolTable.Rows[i]["Address"];
             }
             for (int i = 0; i < m_AddressDB.Address.Rows.Count; i++)
             {
@@ -879,7 +879,7 @@ namespace ElveRo.PG5.SymbolDB
                     {
                         m_DataSet.SymbolTable.Rows[i]["Expression"] = sOldValue;
                     }
-                    m_DataSet.SymbolTable.Rows[i]["LastAddress"] = (int)m_DataSet.SymbolTable.Rows[i]["Address"];
+                    m_DataSet.SymbolTable.Rows[i]["LastAddress"] = m_DataSet.SymbolTable.Rows[i]["Address"];
                 }
             }
             IgnoreRowChange = false;

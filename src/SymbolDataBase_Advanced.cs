@@ -211,6 +211,11 @@ namespace ElveRo.PG5.SymbolDB
                             int iMaxUsed = -1;
                             int iMinUsed = -1;
                             int iUsedPos = 0;
+                            // Used symbols that end before the block's start are passed over.
+                            while ((UsedRow.Length > iUsedPos) && ((int)UsedRow[iUsedPos]["LastAddress"] + GetArraySize(UsedRow[iUsedPos]) <= iStart))
+                            {
+                                iUsedPos++;
+                            }
                             for (int j = 0; j < FreeRow.Length; j++)
                             {
                                 if (IsExpressionDefined(FreeRow[j]) == false)
@@ -228,12 +233,12 @@ namespace ElveRo.PG5.SymbolDB
                                             return;
                                         }
                                         // An occupied block starting exactly at iStart is skipped
-                                        // over by its array size; iMaxUsed records the first
-                                        // address after it only if nothing was set yet.
+                                        // over by its array size; iMaxUsed records its address
+                                        // only if nothing was set yet.
                                         if ((UsedRow.Length > iUsedPos) && ((int)UsedRow[iUsedPos]["LastAddress"] == iStart))
                                         {
-                                            iStart += GetArraySize(UsedRow[iUsedPos++]);
                                             if (iMaxUsed == -1) iMaxUsed = iStart;
+                                            iStart += GetArraySize(UsedRow[iUsedPos++]);
                                         }
                                         else
                                         {
@@ -253,12 +258,12 @@ namespace ElveRo.PG5.SymbolDB
                                                 // see the new placement.
                                                 FreeRow[j]["Expression"] = CreateAddressDefinition(FreeRow[j], iStart);
                                                 FreeRow[j]["LastAddress"] = iStart;
+                                                if (iMaxUsed == -1) iMaxUsed = iStart;
                                                 iStart += iSize;
                                                 // iMinUsed holds the last address taken so far
                                                 // (despite its name), and iMaxUsed the first, which
                                                 // go to LastUsed and FirstUsed below.
                                                 iMinUsed = iStart - 1;
-                                                if (iMaxUsed == -1) iMaxUsed = iStart;
 
                                                 break;
                                             }
@@ -966,9 +971,7 @@ namespace ElveRo.PG5.SymbolDB
                     }
 
                     Point fullRange = this.GetTypeRange(AShortType[i]);
-                    // iRange is Y minus X, one less than the number of addresses, so the free
-                    // counts below are also one lower.
-                    int iRange = fullRange.Y - fullRange.X;
+                    int iRange = fullRange.Y - fullRange.X + 1;
 
                     String sData = String.Format("Type = '{0}' ", AShortType[i]);
                     DataRow[] drAll = DataSet.SymbolTable.Select(sData, "Address ASC");

@@ -21,13 +21,13 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			"Cnt1;C;1400;1400;1;;m1.src;absolute", "Cnt2;C;;1401;1;Prio2;m1.src;prio"
 		};
 
-		private static SymbolDataBase Open(string dir)
+		private static SymbolDataBase Open(string dir, params string[] lines)
 		{
 			SymbolDataBase db = new SymbolDataBase();
 			db.Init(true);
 			db.SetOwner(Path.Combine(dir, "Device1.pcd"), false);
 			db.SetSymbolParser("{FullName};{Type};{Expression};{Address};{Size};{Tags};{Source};{Comment}\r\n");
-			foreach (string line in Device)
+			foreach (string line in lines.Length > 0 ? lines : Device)
 			{
 				db.Insert(line + "\r\n");
 			}
@@ -91,6 +91,27 @@ namespace ElveRo.PG5.SymbolDB.Tests
 
 			db.RestoreExpression();
 			Assert.Equal("Reg3= ", Expressions(db, "FullName = 'Reg3'"));
+		}
+
+		[Fact]
+		public void BlocksStartPastArraysAndFixedSymbolsBelowABlockStayOutOfTheAssignment()
+		{
+			SymbolDataBase db = Open(NewDirectory(), "F_Tab;F;10 [8];10;8;;m1.src;table", "F_P1a;F;;7500;1;Prio1;m1.src;p1",
+				"R_Abs;R;260;260;1;;m1.src;abs", "R_P1fix;R;150;150;1;Prio1;m1.src;fixed", "R_P1a;R;;2000;1;Prio1;m1.src;p1",
+				"R_P1b;R;;2001;1;Prio1;m1.src;p1", "R_P2a;R;;2003;1;Prio2;m1.src;p2", "R_P2b;R;;2004;1;Prio2;m1.src;p2");
+			Range(db, "Flags", 1)["Assign"] = true;
+			Range(db, "Registers", 1)["Assign"] = true;
+			Range(db, "Registers", 2)["Assign"] = true;
+
+			db.AssignChanges();
+
+			Assert.Equal("F_P1a=18 ", Expressions(db, "FullName = 'F_P1a'"));
+			Assert.Equal("R_P1a=261 R_P1b=262 R_P1fix=150 ", Expressions(db, "Tags = 'Prio1' AND Type = 'R'"));
+			Assert.Equal(361, Range(db, "Registers", 2)["FirstUsed"]);
+			db.Insert("New1;R;;;;;m1.src;no address\r\n");
+			db.CreateUIDValues();
+			db.RestoreExpression();
+			Assert.Equal(System.DBNull.Value, ((Symbols)db.GetDataSet()).SymbolTable.Select("FullName = 'New1'")[0]["LastAddress"]);
 		}
 
 		[Fact]
@@ -169,6 +190,8 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			DataRow[] registers = db.StatisticDB.TableStatistic.Select("Group = 'R'");
 			Assert.Equal("7", registers[0]["Used"]);
 			Assert.Equal("5", db.StatisticDB.TableStatistic.Select("Group = 'R' AND First = '2000'")[0]["Used"]);
+			Assert.Equal("16377", registers[0]["Free"]);
+			Assert.Equal("14286", db.StatisticDB.TableStatistic.Select("Group = 'R' AND Name = 'Static'")[0]["Free"]);
 		}
 	}
 }
