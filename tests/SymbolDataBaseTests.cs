@@ -258,15 +258,15 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		{
 			SymbolDataBase db = Load("Alpha;R;1;0;a", "Beta;R;2;0;b");
 			db.EnableSyntaxCheck(false);
-			foreach (string name in new string[] { "1bad", "2bad" })
+			foreach (string name in new string[] { "Alpha", "Beta" })
 			{
-				Row(db, name == "1bad" ? "Alpha" : "Beta")["Name"] = name;
-				for (int i = 0; i < 100 && Errors(db, name).Count == 0; i++)
+				Row(db, name)["Name"] = "1" + name;
+				for (int i = 0; i < 100 && Errors(db, "1" + name).Count == 0; i++)
 				{
 					db.CheckSymbols();
 					System.Threading.Thread.Sleep(50);
 				}
-				Assert.Equal(new List<int> { 6007 }, Errors(db, name));
+				Assert.Equal(new List<int> { 6007 }, Errors(db, "1" + name));
 			}
 		}
 
