@@ -792,10 +792,14 @@ namespace ElveRo.PG5.SymbolDB
 					DataRow dr = dr1;
 					char[] delimiters = new char[] { '=', ';' };
 					// Applies "Column=Value;..." to each matching row. A symbol check runs only
-					// after the data set has been initialised.
+					// after the data set has been initialised: the set's own check, which also
+					// handles deleted and hidden symbols, then the check against the check set.
 					SetFields(m_DataSet.SymbolTable, ref dr, delimiters, pSet);
                     if (m_DataSet.Inited)
+                    {
+                        m_DataSet.CheckSymbol((int)dr["ID"], m_bAddressMode);
                         CheckSymbol(dr, true);
+                    }
 				}
 			}
 			catch (Exception e)

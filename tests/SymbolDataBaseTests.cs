@@ -144,6 +144,19 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		}
 
 		[Fact]
+		public void UpdateThatDeletesOrHidesClearsTheErrorsButAReferencedSymbolIsStillUsed()
+		{
+			SymbolDataBase db = Load("Used;R;1;0;u", "4bad;R;4;0;bad name");
+			Assert.True(db.AddReference("SymbolID=" + Row(db, "Used")["ID"] + ";Usage=1") > 0);
+
+			db.Update("FullName = 'Used'", "Deleted=1");
+			db.Update("FullName = '4bad'", "Hidden=1");
+
+			Assert.Equal(new List<int> { 6014 }, Errors(db, "Used"));
+			Assert.Empty(Errors(db, "4bad"));
+		}
+
+		[Fact]
 		public void EmptyGroupsAreDeletedUpTheChainAndGroupItemsCanBeAddedAndRead()
 		{
 			SymbolDataBase db = Load("Plant.Motor;F;10;0;motor");
