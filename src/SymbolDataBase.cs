@@ -793,7 +793,7 @@ namespace ElveRo.PG5.SymbolDB
 					char[] delimiters = new char[] { '=', ';' };
 					// Applies "Column=Value;..." to each matching row. A symbol check runs only
 					// after the data set has been initialised: the set's own check, which also
-					// handles deleted and hidden symbols, then the check against the check set.
+					// handles deleted and hidden symbols, then the editor's (check set, ranges).
 					SetFields(m_DataSet.SymbolTable, ref dr, delimiters, pSet);
                     if (m_DataSet.Inited)
                     {
