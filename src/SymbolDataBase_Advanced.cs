@@ -247,7 +247,7 @@ namespace ElveRo.PG5.SymbolDB
                                             // candidate span iStart..iStart+iSize-1, jump to it;
                                             // the next loop pass then skips it. Example: iStart
                                             // 10, iSize 4, used block at 12 gives iStart 12.
-                                            if ((UsedRow.Length > iUsedPos) && ((int)UsedRow[iUsedPos]["LastAddress"] < (iStart + iSize - 1)))
+                                            if ((UsedRow.Length > iUsedPos) && ((int)UsedRow[iUsedPos]["LastAddress"] <= (iStart + iSize - 1)))
                                             {
                                                 iStart = (int)UsedRow[iUsedPos]["LastAddress"];
                                             }
@@ -335,8 +335,8 @@ namespace ElveRo.PG5.SymbolDB
             try
             {
                 // Sorted by type then address; InitSearchPos and IsAddressFree depend on this
-                // order to find neighbours.
-                m_SortedList = m_DataSet.SymbolTable.Select("", "Type ASC, LastAddress ASC");
+                // order to find neighbours. Symbols without an address take none.
+                m_SortedList = m_DataSet.SymbolTable.Select("LastAddress IS NOT NULL", "Type ASC, LastAddress ASC");
             }
             catch (Exception exc)
             {
@@ -391,13 +391,14 @@ namespace ElveRo.PG5.SymbolDB
                 return false;
             }
 
-            // check sizes
-            if (m_iSearchPos == m_SortedList.Length - 1)
+            // check sizes; above the last symbol of the list, only a size that can't be read
+            // leaves the address free at once.
+            int iSymbolSize = 0;
+            if ((m_iSearchPos == m_SortedList.Length - 1) && !Int32.TryParse(m_SortedList[m_iSearchPos]["Size"].ToString(), out iSymbolSize))
             {
                 return true;
             }
 
-            int iSymbolSize = 0;
             // A blank or non-numeric Size makes the address count as occupied.
             if (Int32.TryParse(m_SortedList[m_iSearchPos]["Size"].ToString(), out iSymbolSize))
             {

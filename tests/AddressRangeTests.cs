@@ -154,6 +154,27 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		}
 
 		[Fact]
+		public void NoAddressIsGivenInsideAUsedArrayOrOverAUsedAddress()
+		{
+			SymbolDataBase db = Open(NewDirectory(), "R_Abs;R;260;260;1;;m1.src;abs", "R_Fix;R;262;262;1;Prio1;m1.src;fixed",
+				"R_Arr;R;;2000;2;Prio1;m1.src;array");
+			Range(db, "Registers", 1)["First"] = 261;
+			Range(db, "Registers", 1)["Assign"] = true;
+
+			db.AssignChanges();
+
+			Assert.Equal("R_Arr=263 ", Expressions(db, "FullName = 'R_Arr'"));
+
+			db = Open(NewDirectory(), "R_Abs;R;260;260;1;;m1.src;abs", "R_Tab;R;264 [3];264;3;Prio1;m1.src;table",
+				"R_New;R;;;;Prio1;m1.src;new");
+			Range(db, "Registers", 1)["First"] = 265;
+			int address;
+			string expression;
+			Assert.True(db.CreateAddressDefinition(((Symbols)db.GetDataSet()).SymbolTable.Select("FullName = 'R_New'")[0], out address, out expression));
+			Assert.Equal("267", expression);
+		}
+
+		[Fact]
 		public void AddressIsProposedOnlyForASymbolWithoutOne()
 		{
 			SymbolDataBase db = Open(NewDirectory());
