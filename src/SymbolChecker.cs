@@ -101,12 +101,11 @@ namespace ElveRo.PG5.SymbolDB {
         defLen = iInitIndex;
       }
 
-      // Somewhere there's an array definition 
-      int i = sDef.IndexOf("[", StringComparison.InvariantCultureIgnoreCase);
+      // Somewhere there's an array definition, before any ":="
+      int i = sDef.IndexOf("[", 0, defLen, StringComparison.InvariantCultureIgnoreCase);
       if ( i > -1 )
       {
-        // The ']' is searched in the whole string, not only in the part before ":=".
-        defLen = sDef.IndexOf("]", StringComparison.InvariantCultureIgnoreCase);
+        defLen = sDef.IndexOf("]", i, defLen - i, StringComparison.InvariantCultureIgnoreCase);
         if ( defLen == -1 || defLen < i ) return null;
         if (  i < defLen - 1 )
         {

@@ -532,10 +532,10 @@ namespace ElveRo.PG5.SymbolDB
             int iAddrSize = 1;
             p_sError = "";
 
-            // If the size does not parse, TryParse leaves iAddrSize at 0. The end check then uses
-            // p_Address - 1.
+            // The size is read without its brackets. If it does not parse, TryParse leaves
+            // iAddrSize at 0. The end check then uses p_Address - 1.
             if (p_sSize.Length > 0)
-                Int32.TryParse(p_sSize.Trim(), out iAddrSize);
+                Int32.TryParse(p_sSize.Trim().Trim('[', ']'), out iAddrSize);
 
             if (p_sType.Length == 0)
                 p_sType = "CONST";
@@ -627,9 +627,7 @@ namespace ElveRo.PG5.SymbolDB
 
                             foreach (DataRow dataRow in SymbolTable.Rows)
                             {
-                                // The object comparison with == is a reference comparison of the
-                                // boxed values.
-                                if ((dataRow != p_dr) && (p_dr["Type"] == dataRow["Type"]))
+                                if ((dataRow != p_dr) && p_dr["Type"].Equals(dataRow["Type"]))
                                 {
                                     if (FOverride.ContainsKey((int)dataRow["ID"]))
                                     {

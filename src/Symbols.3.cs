@@ -158,8 +158,12 @@ namespace ElveRo.PG5.SymbolDB
                 else
                 {
                     // The name is recorded as mapping to itself, so later calls know this
-                    // top-level name has already been handled.
-                    m_sGroupReplace.Add(sGroups[0], sGroups[0]);
+                    // top-level name has already been handled; a name handled under another
+                    // parent keeps its mapping.
+                    if (!m_sGroupReplace.ContainsKey(sGroups[0]))
+                    {
+                        m_sGroupReplace.Add(sGroups[0], sGroups[0]);
+                    }
 
                     sFullName = p_Parent == -1 ? p_sName : string.Format("{0}.{1}", drParent["FullName"].ToString(), p_sName);
                     int nID = AddGroupI(sFullName, "", -1, false, false, true, false);
@@ -1194,6 +1198,7 @@ namespace ElveRo.PG5.SymbolDB
                 DataRow[] FoundRows = this.SymbolTable.Select(filter);
                 if (FoundRows.Length != 1)
                 {
+                    this.EnableEvents(true);
                     return;
                 }
                 FoundRows[0]["Deleted"] = 1;//mark as deleted and hide from user

@@ -106,9 +106,8 @@ namespace ElveRo.PG5.SymbolDB
             int iSize;
             if (Int32.TryParse(rowu["Size"].ToString(), out iSize))
             {
-                // Takes the highest Index over the whole element table, not only the elements of
-                // this symbol.
-                DataRow[] allrows = this.DBElementTable.Select("", "Index DESC");
+                // Takes the highest Index of this symbol's elements.
+                DataRow[] allrows = this.DBElementTable.Select("SymbolID = " + rowu["ID"], "Index DESC");
                 if (allrows.Length == 0)
                 {
                     return;
@@ -874,6 +873,7 @@ namespace ElveRo.PG5.SymbolDB
                                         bRV = SetValue(p_dr, p_sColumn, p_sValue);
                                         Modified = true;
                                     }
+                                    return bRV;
                                 }
                                 else
                                     if (p_sColumn == "ScopeID")

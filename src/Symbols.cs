@@ -283,7 +283,7 @@ namespace ElveRo.PG5.SymbolDB {
 					// computed from loaded groups; it joins the parent group's FullName and Name
 					// with a dot, or uses Name alone at top level, e.g. parent "Plant.Line1" and
 					// name "Motor" give "Plant.Line1.Motor".
-					SymbolTable.Columns["FullName"].Expression = "IIF((LEN(Parent(OwnerGroup).FullName)>0),Parent(OwnerGroup).FullName+.+Name,Name)";
+					SymbolTable.Columns["FullName"].Expression = "IIF((LEN(Parent(OwnerGroup).FullName)>0),Parent(OwnerGroup).FullName+'.'+Name,Name)";
                 }
                 else {
                     if (!bInit) {

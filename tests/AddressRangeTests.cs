@@ -199,6 +199,8 @@ namespace ElveRo.PG5.SymbolDB.Tests
 
 			Assert.Single(((Symbols)db.GetDataSet()).SymbolErrorTable.Select("ErrorID = 6025"));
 			Assert.Equal("Reg2", db.Select("ID = " + ((Symbols)db.GetDataSet()).SymbolErrorTable.Select("ErrorID = 6025")[0]["SymbolID"], "", "{FullName}"));
+			db.AddSymbol("Reg8", "r", "350", "", "", 0, 0, false);
+			Assert.Equal(2, ((Symbols)db.GetDataSet()).SymbolErrorTable.Select("ErrorID = 6025").Length);
 		}
 
 		[Fact]

@@ -134,8 +134,8 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			SymbolDataBase db = Load("A;R;100;0;a");
 			int id = db.AddSymbol("B", "R", "101", "5", "b", 0, -1, false);
 
-			Assert.Equal(0, db.Update("FullName = 'B'", "Comment=changed;Expression=102"));
-			Assert.Equal("B;102;5;changed\n", db.Select("ID = " + id, "", "{FullName};{Expression};{InitValue};{Comment}\n"));
+			Assert.Equal(0, db.Update("FullName = 'B'", "Comment=changed;Expression=102[4]"));
+			Assert.Equal("B;102 [4];5;changed\n", db.Select("ID = " + id, "", "{FullName};{Expression};{InitValue};{Comment}\n"));
 			db.Delete("FullName = 'A'");
 			Assert.Equal(1, db.GetSymbolCount());
 			Assert.Equal(2, Set(db).SymbolTable.Rows.Count);
@@ -170,6 +170,9 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			Assert.Contains("\ty\t", db.GetGroupItems("ID = " + id, ""));
 			Assert.Equal(0, db.DeleteSymbolWithGroup("FullName = 'Plant.Motor'"));
 			Assert.Equal("", db.GetGroupItems("Deleted = 0 AND Name = 'Plant'", ""));
+			int area1 = Set(db).AddGroupTo("Area1", -1, true);
+			Assert.True(Set(db).AddGroupTo("Cell", area1, true) > 0);
+			Assert.True(Set(db).AddGroupTo("Cell", Set(db).AddGroupTo("Area2", -1, true), true) > 0);
 		}
 
 		[Fact]
@@ -250,6 +253,8 @@ namespace ElveRo.PG5.SymbolDB.Tests
 			Assert.Equal(new List<int> { 6002 }, Errors(db, "Twice"));
 			Assert.Equal(new List<int> { 6024 }, Errors(db, "High"));
 			Assert.Empty(Errors(db, "Good"));
+			string error;
+			Assert.True(Set(db).CheckSymbolAddressIsOutOfRange(16380, "[8]", "R", out error));
 			Assert.True(db.HasErrors());
 			Assert.False(db.CanSave());
 		}
