@@ -245,9 +245,19 @@ namespace ElveRo.PG5.SymbolDB
 			}
 			// This scan keeps the count from the group scan, so wildcards are numbered after all
 			// parenthesised groups. '*', '?' and '$' are one-character parts; a run of '#' is one
-			// part.
+			// part, closed by the next other character.
 			for (int i = 0; i < sReplace.Length; i++)
 			{
+				if (sReplace[i] != '#' && iBeginExpression == 1)
+				{
+					iIndex++;
+					if (iIndex == index)
+					{
+						iLast=i-1;
+						return true;
+					}
+					iBeginExpression = 0;
+				}
 				if (sReplace[i] == '*' || sReplace[i] == '?' || sReplace[i] == '$')
 				{
 					
@@ -265,18 +275,6 @@ namespace ElveRo.PG5.SymbolDB
 					{
 						iFirst=i;
 						iBeginExpression = 1;
-					}
-				}
-				else
-				{
-					if (iBeginExpression == 1)
-					{
-						iIndex++;
-						if (iIndex == index)
-						{
-							iLast=i-1;
-							return true;
-						}
 					}
 				}
 			}

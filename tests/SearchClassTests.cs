@@ -42,6 +42,13 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		}
 
 		[Fact]
+		public void DigitRunIsOnePartWhateverFollowsIt()
+		{
+			Assert.Equal("P05ab7", new SearchClass("M##x$", "P##ab$", false, false).ReplaceString("M05x7"));
+			Assert.Equal("P057", new SearchClass("M##_$", "P##$", false, false).ReplaceString("M05_7"));
+		}
+
+		[Fact]
 		public void WholeWordMatchesOnlyWholeWords()
 		{
 			SearchClass search = new SearchClass("Sym$", "Q($)", false, true);

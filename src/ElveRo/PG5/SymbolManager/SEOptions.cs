@@ -526,6 +526,9 @@ namespace ElveRo.PG5.SymbolManager
             EnStretchOutsideOfGroup = false;
             StartListView = false;
 			DisplayRenameDialog = false;
+			DefaultSortMode = (int)SortMode.None;
+			EnAddressMode = false;
+			CreateTagGroupWithPriority = false;
 		}
 	}
 }
