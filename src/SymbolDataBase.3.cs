@@ -475,8 +475,14 @@ namespace ElveRo.PG5.SymbolDB
             if (this.m_Comm != null)
             {
                 this.m_bHandleMessage = false;
-                memoryMappedFile = this.m_Comm.Send(sMessage);
-                this.m_bHandleMessage = true;
+                try
+                {
+                    memoryMappedFile = this.m_Comm.Send(sMessage);
+                }
+                finally
+                {
+                    this.m_bHandleMessage = true;
+                }
                 if (sMessage.StartsWith("GETDB=") || (null == memoryMappedFile))
                 {
                     return memoryMappedFile;
@@ -585,6 +591,7 @@ namespace ElveRo.PG5.SymbolDB
                         if (stream != null)
                         {
                             BinaryFormatter formatter = new BinaryFormatter();
+                            formatter.Binder = new SymbolsBinder();
                             memoryMappedFile = formatter.Deserialize(stream);
                             stream.Close();
                         }
@@ -717,7 +724,7 @@ namespace ElveRo.PG5.SymbolDB
                     builder.Insert(0, string.Format("[{0}]\r\n", this.GetCorrectModuleName(this.m_DataSet.FOwner)));
                 }
                 string directoryName = Path.GetDirectoryName(p_sFileName);
-                if (!Directory.Exists(directoryName))
+                if ((directoryName.Length > 0) && !Directory.Exists(directoryName))
                 {
                     Directory.CreateDirectory(directoryName);
                 }
@@ -728,10 +735,12 @@ namespace ElveRo.PG5.SymbolDB
                 }
                 return 1;
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                // The save stops, as on Cancel, and the error is shown.
+                this.SendErrorMessageString(0x18a6, exception.Message, false);
             }
-            return 0;
+            return -1;
         }
 
         private string GetCorrectModuleName(string sModule)

@@ -270,7 +270,7 @@ namespace ElveRo.PG5.SymbolDB
 			{
 				bw = new BackgroundWorker();
 				bw.DoWork += new DoWorkEventHandler(bw_DoWork);
-				bw.RunWorkerAsync();
+				bw.RunWorkerAsync(m_DataSet.SymbolTable.Select());
 			}
 		}
 
@@ -278,9 +278,9 @@ namespace ElveRo.PG5.SymbolDB
 		{
 			if (m_DataSet != null)
 			{
-				// This enumerates SymbolTable on a worker thread while the UI thread can still
-				// change it.
-				foreach (DataRow dr in m_DataSet.SymbolTable.Rows)
+				// The rows are taken when the check starts, so the UI thread can still change
+				// SymbolTable while the worker goes through them.
+				foreach (DataRow dr in (DataRow[])e.Argument)
 					CheckSymbol(dr, true);
 			}
 		}
@@ -765,9 +765,9 @@ namespace ElveRo.PG5.SymbolDB
             foreach (string s in sElements)
             {
                 string[] s1 = s.Split('\t');
-                // Lines with seven or fewer tab-separated fields are skipped, including the empty
-                // piece after a trailing newline.
-                if (s1.Length > 6)//  s1 = ["InsertOperands",	"2",	"LadderBranchGroup",	"2",	"BUCHSTABE2",	"255)",	"comment2"
+                // Lines with too few tab-separated fields for their offset are skipped, including
+                // the empty piece after a trailing newline.
+                if (s1.Length > iOffs + 6)//  s1 = ["InsertOperands",	"2",	"LadderBranchGroup",	"2",	"BUCHSTABE2",	"255)",	"comment2"
                 {
                     DataRow dr1 = pSyms.DBElementTable.NewRow();
                     dr1["Name"] = s1[iOffs + 2];

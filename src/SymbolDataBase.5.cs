@@ -541,21 +541,22 @@ namespace ElveRo.PG5.SymbolDB
 							bSuccess = true;
 							// The project's file list is read once and cached, keyed by name
 							// without extension and ignoring case; later calls reuse it even if
-							// the project changes.
+							// the project changes. A list that can't be read is read again next time.
 							if (_moduleFiles == null)
 							{
 								_moduleFiles = new Hashtable(StringComparer.InvariantCultureIgnoreCase);
 								bSuccess = Build.Utils.GetDeviceFilesList(Path.ChangeExtension(sProject, "saia5pc"), out sss);
 								foreach (string ss in sss)
 								{
-									if (ss != null)
+									// Of two files with the same base name, the first is kept.
+									if (ss != null && !_moduleFiles.ContainsKey(Path.GetFileNameWithoutExtension(ss)))
 									{
-										// Hashtable.Add throws on a repeated base name, for
-										// example two files named the same with different
-										// extensions. The catch below then leaves the cache only
-										// partly filled.
 										_moduleFiles.Add(Path.GetFileNameWithoutExtension(ss), Path.GetFileName(ss)); 
 									}
+								}
+								if (!bSuccess)
+								{
+									_moduleFiles = null;
 								}
 							}
 
@@ -573,6 +574,7 @@ namespace ElveRo.PG5.SymbolDB
 						}
 						catch
 						{
+							_moduleFiles = null;
 						}
 					}
 				}

@@ -6,6 +6,7 @@ using System.Text;
 using System.IO;
 using System.IO.MemoryMappedFiles; 
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using System.Data;
@@ -434,6 +435,7 @@ namespace ElveRo.PG5.SymbolDB
                         using (MemoryMappedViewStream stream = mmf.CreateViewStream())
                         {
                             BinaryFormatter bf = new BinaryFormatter();
+                            bf.Binder = new SymbolsBinder();
                             string id = obj as string;
                             obj = (Symbols)bf.Deserialize(stream);
                             (obj as Symbols).BuildUpdateID = id;
@@ -511,7 +513,7 @@ namespace ElveRo.PG5.SymbolDB
 
             DateTime dt2 = DateTime.Now;
             TimeSpan ts2 = dt2 - dt1;
-            iRefreshTime = ts2.Milliseconds + 1000 * ts2.Seconds;
+            iRefreshTime = (int)ts2.TotalMilliseconds;
         }
         // 
         // for auto update of running symbol editors
@@ -980,6 +982,24 @@ namespace ElveRo.PG5.SymbolDB
         {
             m_DataSet.SymbolErrorTable.Clear();
             SymbolRangeChecking();
+        }
+
+        /// <summary>
+        /// Reads back a data set that another editor shares, and refuses every other type.
+        /// </summary>
+        private sealed class SymbolsBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type type in new Type[] { typeof(Symbols), typeof(Version), typeof(SerializationFormat), typeof(SchemaSerializationMode) })
+                {
+                    if (type.FullName == typeName)
+                    {
+                        return type;
+                    }
+                }
+                throw new SerializationException(typeName);
+            }
         }
     }
 }

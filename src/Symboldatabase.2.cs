@@ -42,7 +42,7 @@ namespace ElveRo.PG5.SymbolDB
 			{
 				// Deleted rows are hidden unless the caller filters on Deleted itself. An empty
 				// filter returns only rows with Deleted = 0.
-				if (!sFilter.Contains("Deleted =") && !sFilter.Contains("Deleted=")) sFilter += " AND Deleted = 0";
+				if (!sFilter.Contains("Deleted =") && !sFilter.Contains("Deleted=")) sFilter = "(" + sFilter + ") AND Deleted = 0";
 			}
 			else
 			{
@@ -459,7 +459,7 @@ namespace ElveRo.PG5.SymbolDB
 			SetInitedState(true);
 
 			TimeSpan sp = DateTime.Now - dt;
-			iLoadingTime = sp.Seconds * 1000 + sp.Milliseconds;
+			iLoadingTime = (int)sp.TotalMilliseconds;
 		}
 
 		public void SubscribeEvents(bool state)

@@ -88,6 +88,20 @@ namespace ElveRo.PG5.SymbolDB.Tests
 		}
 
 		[Fact]
+		public void ChangeListWithoutAFolderIsWrittenAndAFailedWriteStopsTheSave()
+		{
+			SymbolDataBase db = Open("m1.src", "Motor;F;10;1;motor");
+			db.Update("FullName = 'Motor'", "FullName=Pump");
+			Directory.CreateDirectory(m_Dir);
+			Directory.SetCurrentDirectory(m_Dir);
+
+			Assert.Equal(1, db.SaveChangeList("changes.ini", false));
+			Assert.EndsWith("Motor=Pump\r\n", File.ReadAllText(Path.Combine(m_Dir, "changes.ini")));
+			db.Update("FullName = 'Pump'", "FullName=Drive");
+			Assert.Equal(-1, db.SaveChangeList(m_Dir, false));
+		}
+
+		[Fact]
 		public void ChangeListRenamesExternalsElsewhereAndSetsFieldsInItsOwnModule()
 		{
 			string file = Path.Combine(m_Dir, "changes.ini");
