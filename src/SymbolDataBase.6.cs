@@ -991,7 +991,7 @@ namespace ElveRo.PG5.SymbolDB
         {
             public override Type BindToType(string assemblyName, string typeName)
             {
-                foreach (Type type in new Type[] { typeof(Symbols), typeof(Version), typeof(SerializationFormat), typeof(SchemaSerializationMode) })
+                foreach (Type type in new Type[] { typeof(Symbols), typeof(Version) })
                 {
                     if (type.FullName == typeName)
                     {
