@@ -19,50 +19,50 @@ namespace ElveRo.PG5.SymbolDB
 
 		public event ModifiedDelegate ModifiedEvent
 		{
-			add { ad += value; }
-			remove { ad -= value; }
+			add { m_ModifiedEvent += value; }
+			remove { m_ModifiedEvent -= value; }
 		}
 
 		public event SymbolChangedDelegate SymbolChangedEvent
 		{
-			add { ae += value; }
-			remove { ae -= value; }
+			add { m_SymbolChangedEvent += value; }
+			remove { m_SymbolChangedEvent -= value; }
 		}
 
 		public event SymbolChangedDelegate UpdateSymbolEvent
 		{
-			add { af += value; }
-			remove { af -= value; }
+			add { m_UpdateSymbolEvent += value; }
+			remove { m_UpdateSymbolEvent -= value; }
 		}
 
 		public event ShowErrorMsgDelegate ShowErrorMsgEvent
 		{
-			add { ag += value; }
-			remove { ag -= value; }
+			add { m_ShowErrorMsgEvent += value; }
+			remove { m_ShowErrorMsgEvent -= value; }
 		}
 
         public event MethodInvoker DisplayErrorWnd
 		{
-			add { ah += value; }
-			remove { ah -= value; }
+			add { m_DisplayErrorWnd += value; }
+			remove { m_DisplayErrorWnd -= value; }
 		}
 
 		public event DeleteErrorMsgDelegate DeleteErrorMsgEvent
 		{
-			add { ai += value; }
-			remove { ai -= value; }
+			add { m_DeleteErrorMsgEvent += value; }
+			remove { m_DeleteErrorMsgEvent -= value; }
 		}
 
 		public event SelectSymbolDelegate SelectSymbolEvent
 		{
-			add { aj += value; }
-			remove { aj -= value; }
+			add { m_SelectSymbolEvent += value; }
+			remove { m_SelectSymbolEvent -= value; }
 		}
 
 		public event ShowStatusMsgDelegate ShowStatusMsgEvent
 		{
-			add { ak += value; }
-			remove { ak -= value; }
+			add { m_ShowStatusMsgEvent += value; }
+			remove { m_ShowStatusMsgEvent -= value; }
 		}
 
 		#endregion // Events
@@ -199,8 +199,8 @@ namespace ElveRo.PG5.SymbolDB
                         m_DataSet.SetUpdate(true);
                         if (m_bEnableCloseSymbolsChanged)
                         {
-                            if (ae != null)
-                                ae(0, string.Format("\t\t\t"));
+                            if (m_SymbolChangedEvent != null)
+                                m_SymbolChangedEvent(0, string.Format("\t\t\t"));
                         }
                     }
                 }
@@ -219,8 +219,8 @@ namespace ElveRo.PG5.SymbolDB
             {
                 if (m_DataSet.IsArrayElementSymbol(p_dr))
                 {
-                    if (ae != null)
-                        ae((int)p_dr["ID"], string.Format("{0}\t{1}\t{2}\t{3}",
+                    if (m_SymbolChangedEvent != null)
+                        m_SymbolChangedEvent((int)p_dr["ID"], string.Format("{0}\t{1}\t{2}\t{3}",
                             p_sOld, "FullName", p_sOld, p_dr["FullName"].ToString()));
                 }
 
@@ -245,14 +245,14 @@ namespace ElveRo.PG5.SymbolDB
                 // symbol had no duplicate-name error (6002).
                 if (iSymbolResult == 0 && !bIsDuplicate)
                 {
-                    if (ae != null)
-                        ae((int)p_dr["ID"], string.Format("{0}\t{1}\t{2}\t{3}",
+                    if (m_SymbolChangedEvent != null)
+                        m_SymbolChangedEvent((int)p_dr["ID"], string.Format("{0}\t{1}\t{2}\t{3}",
                             p_sOld, "FullName", p_sOld, p_dr["FullName"].ToString()));
                     List<int> wDelInfo = new List<int>();
                     UpdateExpression(p_sOld, (string)p_dr["FullName"], ref wDelInfo, (int)p_dr["ID"]);
                 }
-                if (af != null)
-                    af((int)p_dr["ID"], "");
+                if (m_UpdateSymbolEvent != null)
+                    m_UpdateSymbolEvent((int)p_dr["ID"], "");
             }
         }
 
@@ -559,21 +559,21 @@ namespace ElveRo.PG5.SymbolDB
 							SymbolNameChangedMessage(e.Row, m_DataSet.m_sOldName);
 							if (m_bEnableCloseSymbolsChanged)
 							{
-								if (ae != null)
-									ae(0, string.Format("\t\t\t"));
+								if (m_SymbolChangedEvent != null)
+									m_SymbolChangedEvent(0, string.Format("\t\t\t"));
 							}
 						}
 					}
 					else if (m_DataSet.m_sColumn == "Type" || m_DataSet.m_sColumn == "Expression" ||
 						m_DataSet.m_sColumn == "ScopeID" || m_DataSet.m_sColumn == "Comment")
 					{
-						if (ae != null)
-							ae((int)e.Row["ID"], string.Format("{0}\t{1}\t{2}\t{3}",
+						if (m_SymbolChangedEvent != null)
+							m_SymbolChangedEvent((int)e.Row["ID"], string.Format("{0}\t{1}\t{2}\t{3}",
 								m_DataSet.m_sOldName, m_DataSet.m_sColumn, m_DataSet.m_sOldValue, e.Row[m_DataSet.m_sColumn].ToString()));
 						if (m_bEnableCloseSymbolsChanged)
 						{
-							if (ae != null)
-								ae(0, string.Format("\t\t\t"));
+							if (m_SymbolChangedEvent != null)
+								m_SymbolChangedEvent(0, string.Format("\t\t\t"));
 						}
 					}
 				}
@@ -606,8 +606,8 @@ namespace ElveRo.PG5.SymbolDB
 					Trace.WriteLine(string.Format("ENABLECLOSEMSG={0}", value.ToString()));
 					SendVoid(string.Format("ENABLECLOSEMSG={0}", value.ToString()));
 				}
-				if (m_bEnableCloseSymbolsChanged && ae != null)
-					ae(0, string.Format("\t\t\t"));
+				if (m_bEnableCloseSymbolsChanged && m_SymbolChangedEvent != null)
+					m_SymbolChangedEvent(0, string.Format("\t\t\t"));
 			}
 		}
 
@@ -654,12 +654,12 @@ namespace ElveRo.PG5.SymbolDB
 					if (string.Compare(e.Row["FullName"].ToString(), 
                         m_mDataSet.m_sOldName) != 0)
 					{
-						if (ae != null)
-							ae((int)e.Row["ID"], string.Format("{0}\t{1}\t{2}\t{3}",
+						if (m_SymbolChangedEvent != null)
+							m_SymbolChangedEvent((int)e.Row["ID"], string.Format("{0}\t{1}\t{2}\t{3}",
 								m_mDataSet.m_sOldName, "FullName", m_mDataSet.m_sOldName, e.Row["FullName"].ToString()));
-						if (m_bEnableCloseSymbolsChanged && ae != null)
+						if (m_bEnableCloseSymbolsChanged && m_SymbolChangedEvent != null)
 						{
-							ae(0, string.Format("\t\t\t"));
+							m_SymbolChangedEvent(0, string.Format("\t\t\t"));
 						}
 					}
                     UpdateRefSymbol(m_DataSet, m_mDataSet.m_sOldName, e.Row);
@@ -734,8 +734,8 @@ namespace ElveRo.PG5.SymbolDB
                             SymbolNameChangedMessage(dr, sb.ToString());
                         }
                         m_mDataSet.SetUpdate(true);
-                        if (m_bEnableCloseSymbolsChanged && ae != null)
-                            ae(0, string.Format("\t\t\t"));
+                        if (m_bEnableCloseSymbolsChanged && m_SymbolChangedEvent != null)
+                            m_SymbolChangedEvent(0, string.Format("\t\t\t"));
                     }
                 }
 			}

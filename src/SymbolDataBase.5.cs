@@ -200,12 +200,12 @@ namespace ElveRo.PG5.SymbolDB
                         }
                         if (!string.IsNullOrEmpty(sOldName))
                         {
-                            if (this.ae != null) this.ae(p_ID, string.Format("{0}\t{1}\t{2}\t{3}", sOldName, "FullName", sOldName, drUpdate["FullName"].ToString()));
-                            if (this.m_bEnableCloseSymbolsChanged && this.ae != null)
+                            if (this.m_SymbolChangedEvent != null) this.m_SymbolChangedEvent(p_ID, string.Format("{0}\t{1}\t{2}\t{3}", sOldName, "FullName", sOldName, drUpdate["FullName"].ToString()));
+                            if (this.m_bEnableCloseSymbolsChanged && this.m_SymbolChangedEvent != null)
                             {
                                 // An all-empty message follows the rename when that option is
                                 // enabled.
-                                this.ae(0, string.Format("\t\t\t"));
+                                this.m_SymbolChangedEvent(0, string.Format("\t\t\t"));
                             }
                         }
                     }
@@ -428,9 +428,9 @@ namespace ElveRo.PG5.SymbolDB
                             {
                                 // Unlike the symbol path, the listener is checked for null before
                                 // the closing message is sent.
-                                if (this.ae != null)
+                                if (this.m_SymbolChangedEvent != null)
                                 {
-                                    this.ae(0, string.Format("\t\t\t"));
+                                    this.m_SymbolChangedEvent(0, string.Format("\t\t\t"));
                                 }
                             }
                         }

@@ -404,9 +404,9 @@ namespace ElveRo.PG5.SymbolDB
                     else if (cmd == "ENABLECLOSEMSG" && parm != null)
                     {
                         m_bEnableCloseSymbolsChanged = (0 == string.Compare(parm, "true", StringComparison.OrdinalIgnoreCase));
-                        if (m_bEnableCloseSymbolsChanged && ae != null)
+                        if (m_bEnableCloseSymbolsChanged && m_SymbolChangedEvent != null)
                         {
-                            ae(0, string.Format("\t\t\t"));
+                            m_SymbolChangedEvent(0, string.Format("\t\t\t"));
                         }
                     }
                     else if (cmd == "EXTRALINE" && parm != null)

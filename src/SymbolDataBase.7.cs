@@ -134,22 +134,22 @@ namespace ElveRo.PG5.SymbolDB
 		{
 			try
 			{
-				SymbolDataBase m_DB = new SymbolDataBase();
-				m_DB.Init(true);
-				m_DB.SetSymbolParser("{FullName}\t{Type}\t{Expression}\t{Comment}\n");
+				SymbolDataBase dataBase = new SymbolDataBase();
+				dataBase.Init(true);
+				dataBase.SetSymbolParser("{FullName}\t{Type}\t{Expression}\t{Comment}\n");
 				// Each line uses the tab-separated parser set above, so the field order must match
 				// it; the inserted text holds '#' and the literal "{11*#+1}" in the Expression
 				// field.
 				for (int i = 0; i < 11; i++)
 				{
-					m_DB.Insert(String.Format("Symbol{0}#\tR\t{1}\tComment#com\n", i, "{11*#+1}"));
+					dataBase.Insert(String.Format("Symbol{0}#\tR\t{1}\tComment#com\n", i, "{11*#+1}"));
 				}
-				m_DB.SetInitialized();
-				m_DB.ImportDB = true;
+				dataBase.SetInitialized();
+				dataBase.ImportDB = true;
 				// Must follow SetInitialized and ImportDB, since it evaluates the symbols imported
 				// above.
-				m_DB.EvaluateIndex(21);
-				m_DB.SetSymbolToStringFormat("{FullName}\t{Type}\t{Expression}\t{Comment}\n");
+				dataBase.EvaluateIndex(21);
+				dataBase.SetSymbolToStringFormat("{FullName}\t{Type}\t{Expression}\t{Comment}\n");
 
 			}
 			catch
@@ -170,7 +170,7 @@ namespace ElveRo.PG5.SymbolDB
 		/// <summary>
 		/// The expression text.
 		/// </summary>
-		private string s;
+		private string m_sExpression;
 
 		/// <summary>
 		/// Constructor of ExpressionObject.
@@ -178,7 +178,7 @@ namespace ElveRo.PG5.SymbolDB
 		/// <param name="s">Valid Expression e.g. R1000.</param>
 		public ExpressionObject(string s)
 		{
-			this.s = s;
+			m_sExpression = s;
 		}
 
 		/// <summary>
@@ -187,7 +187,7 @@ namespace ElveRo.PG5.SymbolDB
 		/// <returns>The Expression as a string.</returns>
 		public override string ToString()
 		{
-			return this.s;
+			return m_sExpression;
 		}
 
 		/// <summary>
@@ -195,8 +195,8 @@ namespace ElveRo.PG5.SymbolDB
 		/// </summary>
 		public string Val
 		{
-			get { return s; }
-			set { s = value; }
+			get { return m_sExpression; }
+			set { m_sExpression = value; }
 		}
 
 		/// <summary>
@@ -206,10 +206,10 @@ namespace ElveRo.PG5.SymbolDB
 		/// <returns>The number found, or -1 if there is none.</returns>
 		public static int GetValue(string p_sValue)
 		{
-			bool m_bIsWriting = false;
-			int m_iBracketCount = 0;
-			int m_iSbracketCount = 0;
-			StringBuilder m_sRead = new StringBuilder();
+			bool bIsWriting = false;
+			int iBracketCount = 0;
+			int iSquareBracketCount = 0;
+			StringBuilder sRead = new StringBuilder();
 			int i;
 
 			// Only the first run of digits outside () and [] counts; a run that a later non-digit
@@ -219,20 +219,20 @@ namespace ElveRo.PG5.SymbolDB
 			{
 				if (char.IsDigit(p_sValue[i]))
 				{
-					if ((m_iBracketCount == 0) && (m_iSbracketCount == 0))
+					if ((iBracketCount == 0) && (iSquareBracketCount == 0))
 					{
-						m_sRead.Append(p_sValue[i]);
-						if (!m_bIsWriting) { m_bIsWriting = true; }
+						sRead.Append(p_sValue[i]);
+						if (!bIsWriting) { bIsWriting = true; }
 					}
 				}
 				else
 				{
-					if (p_sValue[i] == '(') { m_iBracketCount++; }
-					if (p_sValue[i] == '[') { m_iSbracketCount++; }
+					if (p_sValue[i] == '(') { iBracketCount++; }
+					if (p_sValue[i] == '[') { iSquareBracketCount++; }
 					// Unmatched closing brackets are ignored so the counters never go negative.
-					if ((p_sValue[i] == ')') && (m_iBracketCount > 0)) { m_iBracketCount--; }
-					if ((p_sValue[i] == ']') && (m_iSbracketCount > 0)) { m_iSbracketCount--; }
-					if (m_bIsWriting && ((p_sValue[i] == ' ') || (p_sValue[i] == '[')))
+					if ((p_sValue[i] == ')') && (iBracketCount > 0)) { iBracketCount--; }
+					if ((p_sValue[i] == ']') && (iSquareBracketCount > 0)) { iSquareBracketCount--; }
+					if (bIsWriting && ((p_sValue[i] == ' ') || (p_sValue[i] == '[')))
 					{
 						break;
 					}
@@ -240,7 +240,7 @@ namespace ElveRo.PG5.SymbolDB
 					{
 						// A non-digit other than space or '[' clears the digits read so far, so
 						// the scan moves on to the next run.
-						if (m_sRead.Length > 0) { m_sRead.Remove(0, m_sRead.Length); }
+						if (sRead.Length > 0) { sRead.Remove(0, sRead.Length); }
 					}
 				}
 			}
@@ -249,7 +249,7 @@ namespace ElveRo.PG5.SymbolDB
 
 			// TryParse guards against a digit run too long for Int32; that case, like no digits at
 			// all, yields -1.
-			if (m_sRead.Length > 0 && Int32.TryParse(m_sRead.ToString(), out iValue))
+			if (sRead.Length > 0 && Int32.TryParse(sRead.ToString(), out iValue))
 			{
 				return iValue;
 			}

@@ -37,9 +37,9 @@ namespace ElveRo.PG5.SymbolDB
         private bool m_bCollectEvents;
         private bool m_bDisableModifyEvent;
         private Scanner m_scanner;
-        private ModifiedDelegate ad;
-        private SymbolChangedDelegate af;
-        private SymbolChangedDelegate ae;
+        private ModifiedDelegate m_ModifiedEvent;
+        private SymbolChangedDelegate m_UpdateSymbolEvent;
+        private SymbolChangedDelegate m_SymbolChangedEvent;
         public bool ImportDB
         {
             get
@@ -106,11 +106,11 @@ namespace ElveRo.PG5.SymbolDB
                 m_bAddToGlobal = value;
             }
         }
-        private ShowErrorMsgDelegate ag;
-        private MethodInvoker ah;
-        private DeleteErrorMsgDelegate ai;
-        private SelectSymbolDelegate aj;
-        private ShowStatusMsgDelegate ak;
+        private ShowErrorMsgDelegate m_ShowErrorMsgEvent;
+        private MethodInvoker m_DisplayErrorWnd;
+        private DeleteErrorMsgDelegate m_DeleteErrorMsgEvent;
+        private SelectSymbolDelegate m_SelectSymbolEvent;
+        private ShowStatusMsgDelegate m_ShowStatusMsgEvent;
         private bool m_bDisableEvents;
 
         [NonSerialized]

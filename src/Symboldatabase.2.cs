@@ -526,9 +526,9 @@ namespace ElveRo.PG5.SymbolDB
 		/// <param name="bError">Error state.</param>
 		public void SendToStatusBar(string ids,bool bError)
 		{
-			if (ak != null)
+			if (m_ShowStatusMsgEvent != null)
 			{
-				ak(bError ? "E" : "M" , m_DataSet.m_languageManager.GetMessage(string.Format("@{0}",ids)));
+				m_ShowStatusMsgEvent(bError ? "E" : "M" , m_DataSet.m_languageManager.GetMessage(string.Format("@{0}",ids)));
 			}
 		}
 		/// <summary>
@@ -539,14 +539,14 @@ namespace ElveRo.PG5.SymbolDB
 		/// <param name="p_SymID">SymbolID.</param>
 		public void SendErrorMessage(int p_Error,string sParam,int p_SymID)
 		{
-			if (ag != null)
+			if (m_ShowErrorMsgEvent != null)
 			{
 				string sUnique = p_Error.ToString();
 				// get error message
 				// sParam string will eventually replace a token in error message
 				string sMsg = string.Format(m_DataSet.m_languageManager.GetMessage(string.Format("@{0}",sUnique)), sParam);
 				// Error numbers above 6499 set the last field to 1, all others to 0.
-				ag(sUnique , string.Format("{2}\t0\t{0}\tName\t{1}\t{3}",sParam,sMsg,p_SymID,p_Error>6499 ? 1:0));
+				m_ShowErrorMsgEvent(sUnique , string.Format("{2}\t0\t{0}\tName\t{1}\t{3}",sParam,sMsg,p_SymID,p_Error>6499 ? 1:0));
 			}
 
 		}
@@ -557,12 +557,12 @@ namespace ElveRo.PG5.SymbolDB
 		/// <param name="sParam">Parameter.</param>
 		public void SendInfoMessage(string msgID,string sParam)
 		{
-			if (ag != null)
+			if (m_ShowErrorMsgEvent != null)
 			{
 				// get error message
 				// sParam string will eventually replace a token in error message
 				string sMsg = string.Format(m_DataSet.m_languageManager.GetMessage(string.Format("@{0}",msgID)), sParam);
-				ag("0" , string.Format("{2}\t600\t{0}\tName\t{1}\t{3}",sParam,sMsg,0,2));
+				m_ShowErrorMsgEvent("0" , string.Format("{2}\t600\t{0}\tName\t{1}\t{3}",sParam,sMsg,0,2));
 			}
 		}
 		/// <summary>
@@ -570,7 +570,7 @@ namespace ElveRo.PG5.SymbolDB
 		/// </summary>
 		public void RemoveInfoMessage()
 		{
-			if (ai != null) ai("0","0\t600");
+			if (m_DeleteErrorMsgEvent != null) m_DeleteErrorMsgEvent("0","0\t600");
 		}
 
 		/// <summary>
@@ -591,11 +591,11 @@ namespace ElveRo.PG5.SymbolDB
 		/// <param name="bDisplay">Show window when it is closed.</param>
 		public void SendErrorMessageString(int p_Error, string sMsg, bool bDisplay)
 		{
-			if (ag != null)
+			if (m_ShowErrorMsgEvent != null)
 			{
 				string sUnique = p_Error.ToString();
-				ag(sUnique, string.Format("0\t0\t\t\t{0}\t{1}", sMsg, (bDisplay == true) ? 3 : 0));
-				if ((bDisplay == true) && (ah != null)) ah();
+				m_ShowErrorMsgEvent(sUnique, string.Format("0\t0\t\t\t{0}\t{1}", sMsg, (bDisplay == true) ? 3 : 0));
+				if ((bDisplay == true) && (m_DisplayErrorWnd != null)) m_DisplayErrorWnd();
 			}
 		}
 		#endregion sendmessages
@@ -726,7 +726,7 @@ namespace ElveRo.PG5.SymbolDB
 		/// </summary>
 		private void SendCollectedMessages()
 		{
-			if (ag != null)
+			if (m_ShowErrorMsgEvent != null)
 			{
 				System.Collections.Generic.List<string> matchingErrors = new System.Collections.Generic.List<string>();
 
@@ -775,14 +775,14 @@ namespace ElveRo.PG5.SymbolDB
 				foreach (string sEvent in m_msgRemove)
 				{
 					string[] anEvent = sEvent.Split('\n');
-					if (ai != null) ai(anEvent[0], anEvent[1]);
+					if (m_DeleteErrorMsgEvent != null) m_DeleteErrorMsgEvent(anEvent[0], anEvent[1]);
 				}
 				m_msgRemove.Clear();
 
 				foreach (string sEvent in m_msgSend)
 				{
 					string[] anEvent = sEvent.Split('\n');
-					ag(anEvent[0], anEvent[1]);
+					m_ShowErrorMsgEvent(anEvent[0], anEvent[1]);
 				}
 				m_msgSend.Clear();
 			}
@@ -793,7 +793,7 @@ namespace ElveRo.PG5.SymbolDB
 		/// </summary>
 		private void SymbolErrorTableRowChanged(object sender, System.Data.DataRowChangeEventArgs e)
 		{
-			if (ag != null)
+			if (m_ShowErrorMsgEvent != null)
 			{
 				string sMsg = CreateMessage(e.Row);
 				string sError = e.Row["ErrorID"].ToString();
@@ -807,7 +807,7 @@ namespace ElveRo.PG5.SymbolDB
 						}
 						else
 						{
-							ag(sError, sMsg);
+							m_ShowErrorMsgEvent(sError, sMsg);
 						}
 					}
 					else if (e.Action == System.Data.DataRowAction.Change)
@@ -820,7 +820,7 @@ namespace ElveRo.PG5.SymbolDB
 						}
 						else
 						{
-							if (ai != null) ai(sError, sMsg);
+							if (m_DeleteErrorMsgEvent != null) m_DeleteErrorMsgEvent(sError, sMsg);
 						}
 
 						if (m_bCollectEvents == true)
@@ -829,7 +829,7 @@ namespace ElveRo.PG5.SymbolDB
 						}
 						else
 						{
-							ag(sError, sMsg);
+							m_ShowErrorMsgEvent(sError, sMsg);
 						}
 					}
 					else if (e.Action == System.Data.DataRowAction.Delete)
@@ -850,7 +850,7 @@ namespace ElveRo.PG5.SymbolDB
 						}
 						else
 						{
-							if (ai != null) ai(sError, sMsg);
+							if (m_DeleteErrorMsgEvent != null) m_DeleteErrorMsgEvent(sError, sMsg);
 						}
 					}
 				}
@@ -949,7 +949,7 @@ namespace ElveRo.PG5.SymbolDB
 			if (sID.Length > 0)
 			{
 				sID.Remove(sID.Length - 1, 1);
-				if (ag != null) ag(sID.ToString(), sMsg.ToString());
+				if (m_ShowErrorMsgEvent != null) m_ShowErrorMsgEvent(sID.ToString(), sMsg.ToString());
 			}
 		}
 
@@ -1107,9 +1107,9 @@ namespace ElveRo.PG5.SymbolDB
 							info.SymbolErrorTable.Rows.Remove(syms[0]);
 						}
 					}
-					else if (aj != null)
+					else if (m_SelectSymbolEvent != null)
 					{
-						aj((int)syms[0]["SymbolID"], 0);
+						m_SelectSymbolEvent((int)syms[0]["SymbolID"], 0);
 					}
 				}
 			}
@@ -1169,7 +1169,7 @@ namespace ElveRo.PG5.SymbolDB
 		public void HireModifiedEvent()
 		{
 			// Both arguments carry the current flag.
-			if (m_DataSet.Modified && ad != null) ad(m_bModified, m_bModified);
+			if (m_DataSet.Modified && m_ModifiedEvent != null) m_ModifiedEvent(m_bModified, m_bModified);
 		}
 		/// <summary>
 		/// Change modify flag.
@@ -1187,7 +1187,7 @@ namespace ElveRo.PG5.SymbolDB
 				// The data set's flag is kept equal to this one. The event is not raised while
 				// DisableModifyEvent is true.
 				if (m_DataSet.Modified != m_bModified) m_DataSet.Modified = m_bModified;
-				if ((bOldState != m_bModified) && ad != null && !m_bDisableModifyEvent) ad(m_bModified, bOldState);
+				if ((bOldState != m_bModified) && m_ModifiedEvent != null && !m_bDisableModifyEvent) m_ModifiedEvent(m_bModified, bOldState);
 			}
 			return bOldState;
 		}

@@ -827,29 +827,29 @@ namespace ElveRo.PG5.SymbolDB {
             int iBrackets = 0;
             int iSquareBrackets = 0;
             int iCurBrackets = 0;
-            StringBuilder m_sHelpAddress = new StringBuilder();
-            StringBuilder m_sHelpStringSize = new StringBuilder();
-            String m_sHelpStringInit = "";
-            StringBuilder m_sHelpStringExpression = new StringBuilder();
+            StringBuilder sHelpAddress = new StringBuilder();
+            StringBuilder sHelpStringSize = new StringBuilder();
+            String sHelpStringInit = "";
+            StringBuilder sHelpStringExpression = new StringBuilder();
 
             for (int i = 0; i < p_sValue.Length; i++) {
                 if (p_sValue[i] == '(') {
-                    m_sHelpStringExpression.Append(p_sValue[i]);
+                    sHelpStringExpression.Append(p_sValue[i]);
                     iBrackets += 1;
                 }
                 else if (p_sValue[i] == '{') {
-                    m_sHelpStringExpression.Append(p_sValue[i]);
+                    sHelpStringExpression.Append(p_sValue[i]);
                     iCurBrackets += 1;
                 }
                 else if (p_sValue[i] == '[') {
                     iSquareBrackets += 1;
                 }
                 else if ((p_sValue[i] == ')' && iBrackets > 0)) {
-                    m_sHelpStringExpression.Append(p_sValue[i]);
+                    sHelpStringExpression.Append(p_sValue[i]);
                     iBrackets -= 1;
                 }
                 else if ((p_sValue[i] == '}' && iCurBrackets > 0)) {
-                    m_sHelpStringExpression.Append(p_sValue[i]);
+                    sHelpStringExpression.Append(p_sValue[i]);
                     iCurBrackets -= 1;
                 }
                 else if (p_sValue[i] == ']') {
@@ -857,32 +857,32 @@ namespace ElveRo.PG5.SymbolDB {
                 }
                 else {
                     if (((p_sValue[i] == ':') && (i + 1 < p_sValue.Length) && (p_sValue[i + 1] == '='))) {
-                            m_sHelpStringInit = p_sValue.Substring(i);
+                            sHelpStringInit = p_sValue.Substring(i);
                             break;
                         }
                     else if (iBrackets == 0 && iSquareBrackets == 0 && iCurBrackets == 0) {
-                        m_sHelpAddress.Append(p_sValue[i]);
+                        sHelpAddress.Append(p_sValue[i]);
                     }
                     else
                         if (iSquareBrackets == 1) {
-                            m_sHelpStringSize.Append(p_sValue[i]);
+                            sHelpStringSize.Append(p_sValue[i]);
                         }
                         else if ((iBrackets > 0 || iCurBrackets > 0)) {
-                            m_sHelpStringExpression.Append(p_sValue[i]);
+                            sHelpStringExpression.Append(p_sValue[i]);
                         }
                 }
             }
-            if (m_sHelpAddress.ToString().Length > 0) {
-                Conversion = int.TryParse(m_sHelpAddress.ToString().Trim() , out p_iAddress);
+            if (sHelpAddress.ToString().Length > 0) {
+                Conversion = int.TryParse(sHelpAddress.ToString().Trim() , out p_iAddress);
                 if (Conversion == false) {
                     // An address part that is not an integer is added to the expression, and false
                     // is returned.
-                    m_sHelpStringExpression.Append(m_sHelpAddress.ToString());
+                    sHelpStringExpression.Append(sHelpAddress.ToString());
                 }
             }
-            p_sSize = m_sHelpStringSize.ToString().Trim();
-            p_sExpression = m_sHelpStringExpression.ToString().Trim();
-            p_sInit = m_sHelpStringInit.Trim();
+            p_sSize = sHelpStringSize.ToString().Trim();
+            p_sExpression = sHelpStringExpression.ToString().Trim();
+            p_sInit = sHelpStringInit.Trim();
 
             return Conversion; // has a adress
         }
