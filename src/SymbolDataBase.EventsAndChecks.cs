@@ -200,7 +200,7 @@ namespace ElveRo.PG5.SymbolDB
                         if (m_bEnableCloseSymbolsChanged)
                         {
                             if (m_SymbolChangedEvent != null)
-                                m_SymbolChangedEvent(0, string.Format("\t\t\t"));
+                                m_SymbolChangedEvent(0, "\t\t\t");
                         }
                     }
                 }
@@ -560,7 +560,7 @@ namespace ElveRo.PG5.SymbolDB
 							if (m_bEnableCloseSymbolsChanged)
 							{
 								if (m_SymbolChangedEvent != null)
-									m_SymbolChangedEvent(0, string.Format("\t\t\t"));
+									m_SymbolChangedEvent(0, "\t\t\t");
 							}
 						}
 					}
@@ -573,7 +573,7 @@ namespace ElveRo.PG5.SymbolDB
 						if (m_bEnableCloseSymbolsChanged)
 						{
 							if (m_SymbolChangedEvent != null)
-								m_SymbolChangedEvent(0, string.Format("\t\t\t"));
+								m_SymbolChangedEvent(0, "\t\t\t");
 						}
 					}
 				}
@@ -607,7 +607,7 @@ namespace ElveRo.PG5.SymbolDB
 					SendVoid(string.Format("ENABLECLOSEMSG={0}", value.ToString()));
 				}
 				if (m_bEnableCloseSymbolsChanged && m_SymbolChangedEvent != null)
-					m_SymbolChangedEvent(0, string.Format("\t\t\t"));
+					m_SymbolChangedEvent(0, "\t\t\t");
 			}
 		}
 
@@ -659,7 +659,7 @@ namespace ElveRo.PG5.SymbolDB
 								m_mDataSet.m_sOldName, "FullName", m_mDataSet.m_sOldName, e.Row["FullName"].ToString()));
 						if (m_bEnableCloseSymbolsChanged && m_SymbolChangedEvent != null)
 						{
-							m_SymbolChangedEvent(0, string.Format("\t\t\t"));
+							m_SymbolChangedEvent(0, "\t\t\t");
 						}
 					}
                     UpdateRefSymbol(m_DataSet, m_mDataSet.m_sOldName, e.Row);
@@ -735,7 +735,7 @@ namespace ElveRo.PG5.SymbolDB
                         }
                         m_mDataSet.SetUpdate(true);
                         if (m_bEnableCloseSymbolsChanged && m_SymbolChangedEvent != null)
-                            m_SymbolChangedEvent(0, string.Format("\t\t\t"));
+                            m_SymbolChangedEvent(0, "\t\t\t");
                     }
                 }
 			}

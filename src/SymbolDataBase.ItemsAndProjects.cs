@@ -21,7 +21,7 @@ namespace ElveRo.PG5.SymbolDB
     {
         public int DeleteFromTable(DataTable dt, string pWhere, bool bFirst)
         {
-            int num = 0;
+            int iResult = 0;
             try
             {
                 DataRow[] rowArray = dt.Select(pWhere);
@@ -37,14 +37,14 @@ namespace ElveRo.PG5.SymbolDB
             catch (Exception ex)
             {
                 this.m_Exceptions.Add(ex);
-                num = -1 * this.m_Exceptions.Count;
+                iResult = -1 * this.m_Exceptions.Count;
             }
-            return num;
+            return iResult;
         }
 
         public int UpdateTable(DataTable dt, string pWhere, string pSet)
         {
-            int num = 0;
+            int iResult = 0;
             try
             {
                 foreach (DataRow row in dt.Select(pWhere))
@@ -56,9 +56,9 @@ namespace ElveRo.PG5.SymbolDB
             catch (Exception ex)
             {
                 this.m_Exceptions.Add(ex);
-                num = -1 * this.m_Exceptions.Count;
+                iResult = -1 * this.m_Exceptions.Count;
             }
-            return num;
+            return iResult;
         }
 
         public void SetFields(DataTable p_Dt, ref DataRow p_Dr, char[] p_Sep, string pSet)
@@ -68,74 +68,74 @@ namespace ElveRo.PG5.SymbolDB
                 throw new Exception("Invalid Separators");
             }
             this.m_DataSet.FUserSymbol = false;
-            StringBuilder builder = new StringBuilder();
-            StringBuilder builder2 = new StringBuilder();
-            int num = 0;
+            StringBuilder sbName = new StringBuilder();
+            StringBuilder sbValue = new StringBuilder();
+            int iPart = 0;
             string columnName = "";
-            string str2 = "";
+            string sColumn = "";
             foreach (char ch in pSet)
             {
                 if (ch == p_Sep[0])
                 {
-                    if (num == 0)
+                    if (iPart == 0)
                     {
-                        columnName = builder.ToString().Trim();
+                        columnName = sbName.ToString().Trim();
                         if (p_Dt.Columns.IndexOf(columnName) == -1)
                         {
-                            builder2.Append(p_Sep[1]);
-                            builder2.Append(builder.ToString());
-                            builder2.Append(p_Sep[0]);
-                            builder.Length = 0;
-                            num = 1;
+                            sbValue.Append(p_Sep[1]);
+                            sbValue.Append(sbName.ToString());
+                            sbValue.Append(p_Sep[0]);
+                            sbName.Length = 0;
+                            iPart = 1;
                         }
                         else
                         {
-                            num = 1;
-                            builder.Length = 0;
-                            if ((builder2.Length > 0) && (str2.Length > 0))
+                            iPart = 1;
+                            sbName.Length = 0;
+                            if ((sbValue.Length > 0) && (sColumn.Length > 0))
                             {
-                                this.SetRowField(this.m_DataSet, p_Dt, ref p_Dr, builder2.ToString().Trim(), str2);
-                                builder2.Length = 0;
+                                this.SetRowField(this.m_DataSet, p_Dt, ref p_Dr, sbValue.ToString().Trim(), sColumn);
+                                sbValue.Length = 0;
                             }
-                            str2 = columnName;
+                            sColumn = columnName;
                         }
                     }
                     else
                     {
-                        builder2.Append(ch);
+                        sbValue.Append(ch);
                     }
                     continue;
                 }
                 if (ch == p_Sep[1])
                 {
-                    if (num == 0)
+                    if (iPart == 0)
                     {
-                        builder2.Append(p_Sep[1]);
-                        builder2.Append(builder.ToString());
-                        builder.Length = 0;
+                        sbValue.Append(p_Sep[1]);
+                        sbValue.Append(sbName.ToString());
+                        sbName.Length = 0;
                     }
-                    num = 0;
+                    iPart = 0;
                     continue;
                 }
-                if (num == 0)
+                if (iPart == 0)
                 {
-                    builder.Append(ch);
+                    sbName.Append(ch);
                 }
                 else
                 {
-                    builder2.Append(ch);
+                    sbValue.Append(ch);
                 }
             }
-            if (str2.Length > 0)
+            if (sColumn.Length > 0)
             {
-                if (builder.Length > 0)
+                if (sbName.Length > 0)
                 {
-                    builder2.Append(p_Sep[1]);
-                    builder2.Append(builder.ToString());
+                    sbValue.Append(p_Sep[1]);
+                    sbValue.Append(sbName.ToString());
                 }
-                if (builder2.Length > 0)
+                if (sbValue.Length > 0)
                 {
-                    this.SetRowField(this.m_DataSet, p_Dt, ref p_Dr, builder2.ToString().Trim(), str2);
+                    this.SetRowField(this.m_DataSet, p_Dt, ref p_Dr, sbValue.ToString().Trim(), sColumn);
                 }
             }
             this.m_DataSet.FUserSymbol = true;
@@ -158,19 +158,19 @@ namespace ElveRo.PG5.SymbolDB
 
         public string GetGroupItems(string pWhere, string pSort)
         {
-            string str = "";
+            string sItems = "";
             try
             {
                 foreach (DataRow row in this.m_DataSet.GroupTable.Select(pWhere, pSort))
                 {
-                    str = str + RowToString(this.GetGroupFormatString(), row);
+                    sItems = sItems + RowToString(this.GetGroupFormatString(), row);
                 }
             }
             catch (Exception ex)
             {
                 this.m_Exceptions.Add(ex);
             }
-            return str;
+            return sItems;
         }
 
         public string GetGroupFormatString()
@@ -248,30 +248,29 @@ namespace ElveRo.PG5.SymbolDB
 
         public static string SCreateFormattedString(string pFields, string pValues)
         {
-            string str = string.Empty;
+            string sResult = string.Empty;
             char[] separator = new char[] { '\t' };
-            string[] strArray = pFields.Split(separator);
-            string[] strArray2 = pValues.Split(separator);
-            if (strArray.Length != strArray2.Length)
+            string[] fields = pFields.Split(separator);
+            string[] values = pValues.Split(separator);
+            if (fields.Length != values.Length)
             {
-                str = string.Empty;
-                throw new Exception(string.Format("Field and value list size is not equal", new object[0]));
+                throw new Exception("Field and value list size is not equal");
             }
-            for (int i = 0; i < strArray.Length; i++)
+            for (int i = 0; i < fields.Length; i++)
             {
-                str = str + string.Format("{0} = {1} ;", strArray[i], strArray2[i]);
+                sResult = sResult + string.Format("{0} = {1} ;", fields[i], values[i]);
             }
-            return str;
+            return sResult;
         }
 
         public static string RowToString(string pFormat, DataRow dr)
         {
             StringBuilder builder = new StringBuilder();
             char[] separator = new char[] { '\t' };
-            string[] strArray = pFormat.Split(separator);
-            foreach (string str in strArray)
+            string[] columns = pFormat.Split(separator);
+            foreach (string sColumn in columns)
             {
-                builder.Append(string.Format("{0}\t", dr[str.Trim()].ToString()));
+                builder.Append(string.Format("{0}\t", dr[sColumn.Trim()].ToString()));
             }
             builder.Remove(builder.Length - 1, 1);
             return string.Format("{0}\n", builder.ToString());
@@ -291,14 +290,14 @@ namespace ElveRo.PG5.SymbolDB
         {
             if (!pUserType.Contains("UserType"))
             {
-                string str = pUserType.Trim();
-                if (!str.EndsWith(";"))
+                string sUserType = pUserType.Trim();
+                if (!sUserType.EndsWith(";"))
                 {
-                    pUserType = pUserType + string.Format("; UserType = true", new object[0]);
+                    pUserType = pUserType + "; UserType = true";
                 }
                 else
                 {
-                    pUserType = pUserType + string.Format("UserType = true", new object[0]);
+                    pUserType = pUserType + "UserType = true";
                 }
             }
             return this.AddToTable(this.m_DataSet.TypeTable, pUserType);
@@ -422,25 +421,25 @@ namespace ElveRo.PG5.SymbolDB
 
         internal bool OpenPcdProject(string sProject, bool bOpen)
         {
-            bool flag = false;
+            bool bResult = false;
             DateTime now = DateTime.Now;
-            int num = 0;
-            int num2 = 0;
+            int iOpenTime = 0;
+            int iCopyTime = 0;
             try
             {
                 this.m_DataSet.m_sProject = sProject;
                 if (this.m_DataSet.FLocal && (this.m_Comm != null))
                 {
                     this.m_Comm.OpenGlobalTable(sProject);
-                    TimeSpan span = (TimeSpan)(DateTime.Now - now);
-                    num = (span.Seconds * 0x3e8) + span.Milliseconds;
-                    flag = true;
+                    TimeSpan span = DateTime.Now - now;
+                    iOpenTime = (span.Seconds * 1000) + span.Milliseconds;
+                    bResult = true;
                     if (bOpen)
                     {
-                        flag = this.CreateLocalCopy(ref this.m_DataSet, sProject);
+                        bResult = this.CreateLocalCopy(ref this.m_DataSet, sProject);
                     }
-                    span = (TimeSpan)(DateTime.Now - now);
-                    num2 = (span.Seconds * 0x3e8) + span.Milliseconds;
+                    span = DateTime.Now - now;
+                    iCopyTime = (span.Seconds * 1000) + span.Milliseconds;
                 }
             }
             catch (Exception exception)
@@ -448,8 +447,8 @@ namespace ElveRo.PG5.SymbolDB
                 this.m_Trace.WriteLine(exception.Message);
                 return false;
             }
-            this.m_Trace.WriteLine(string.Format("SymDB: OpenProject finished : {0} {1}", num.ToString(), num2.ToString()));
-            return flag;
+            this.m_Trace.WriteLine(string.Format("SymDB: OpenProject finished : {0} {1}", iOpenTime.ToString(), iCopyTime.ToString()));
+            return bResult;
         }
 
         public void OpenAndUpdateSymbolsFromGlobal(string sProject)
@@ -471,42 +470,41 @@ namespace ElveRo.PG5.SymbolDB
 
         public object Send(string sMessage)
         {
-            object memoryMappedFile = null;
+            object answer = null;
             if (this.m_Comm != null)
             {
                 this.m_bHandleMessage = false;
                 try
                 {
-                    memoryMappedFile = this.m_Comm.Send(sMessage);
+                    answer = this.m_Comm.Send(sMessage);
                 }
                 finally
                 {
                     this.m_bHandleMessage = true;
                 }
-                if (sMessage.StartsWith("GETDB=") || (null == memoryMappedFile))
+                if (sMessage.StartsWith("GETDB=") || (null == answer))
                 {
-                    return memoryMappedFile;
+                    return answer;
                 }
                 ArrayList rgObj = new ArrayList();
-                ArrayList list2 = memoryMappedFile as ArrayList;
-                for (int i = 0; i < list2.Count; i++)
+                ArrayList answers = answer as ArrayList;
+                for (int i = 0; i < answers.Count; i++)
                 {
-                    if (list2[i] is ArrayList)
+                    if (answers[i] is ArrayList)
                     {
-                        IEnumerator enumerator = (list2[i] as ArrayList).GetEnumerator();
+                        IEnumerator enumerator = (answers[i] as ArrayList).GetEnumerator();
                         while (enumerator.MoveNext())
                         {
-                            object current = enumerator.Current;
-                            rgObj.Add(current);
+                            rgObj.Add(enumerator.Current);
                         }
                     }
                     else
                     {
-                        rgObj.Add(list2[i]);
+                        rgObj.Add(answers[i]);
                     }
                 }
             }
-            return memoryMappedFile;
+            return answer;
         }
 
         public void SendVoid(string sMessage)
@@ -539,7 +537,7 @@ namespace ElveRo.PG5.SymbolDB
                 formatter.Serialize(stream, obj as Symbols);
                 string name = Guid.NewGuid().ToString();
                 MemoryMappedFile file = MemoryMappedFile.CreateNew(name, stream.Capacity);
-                MemoryMappedViewStream stream2 = file.CreateViewStream(0L, (long) stream.Capacity);
+                MemoryMappedViewStream stream2 = file.CreateViewStream(0L, stream.Capacity);
                 using (BinaryWriter writer = new BinaryWriter(stream2))
                 {
                     writer.Write(stream.GetBuffer());
@@ -552,62 +550,61 @@ namespace ElveRo.PG5.SymbolDB
         {
             DateTime now = DateTime.Now;
             ArrayList rgObj = null;
-            object memoryMappedFile = null;
+            object answer = null;
             try
             {
                 rgObj = (ArrayList)this.Send(string.Format("GETDB={0}", sFile));
-                TimeSpan span = (TimeSpan)(DateTime.Now - now);
-                this.m_Trace.WriteLine(string.Format("GETDB : {0} ", (span.Seconds * 0x3e8) + span.Milliseconds));
+                TimeSpan span = DateTime.Now - now;
+                this.m_Trace.WriteLine(string.Format("GETDB : {0} ", (span.Seconds * 1000) + span.Milliseconds));
             }
             catch (Exception exception)
             {
-                this.SendErrorMessageString(0x18a6, exception.Message, false);
+                this.SendErrorMessageString(6310, exception.Message, false);
                 try
                 {
                     rgObj = (ArrayList)this.Send(string.Format("GETDBS={0}", sFile));
                 }
                 catch (Exception exception2)
                 {
-                    this.SendErrorMessageString(0x18a6, exception2.Message, false);
+                    this.SendErrorMessageString(6310, exception2.Message, false);
                 }
             }
-            if ((rgObj != null) || (memoryMappedFile != null))
+            if ((rgObj != null) || (answer != null))
             {
                 if ((rgObj != null) && (rgObj.Count > 0))
                 {
                     if ((rgObj[0] is ArrayList) && ((rgObj[0] as ArrayList).Count > 0))
                     {
-                        memoryMappedFile = (rgObj[0] as ArrayList)[0];
+                        answer = (rgObj[0] as ArrayList)[0];
                     }
                     else
                     {
-                        memoryMappedFile = rgObj[0];
+                        answer = rgObj[0];
                     }
-                    if (memoryMappedFile is string)
+                    if (answer is string)
                     {
-                        string fileName = (string)memoryMappedFile;
-                        FileStream stream = null;
-                        stream = File.OpenRead(fileName);
+                        string fileName = (string)answer;
+                        FileStream stream = File.OpenRead(fileName);
                         if (stream != null)
                         {
                             BinaryFormatter formatter = new BinaryFormatter();
                             formatter.Binder = new SymbolsBinder();
-                            memoryMappedFile = formatter.Deserialize(stream);
+                            answer = formatter.Deserialize(stream);
                             stream.Close();
                         }
                         File.Delete(fileName);
                     }
                 }
-                if (memoryMappedFile != null)
+                if (answer != null)
                 {
-                    pDataSet = (Symbols)memoryMappedFile;
+                    pDataSet = (Symbols)answer;
                     if (pDataSet != null)
                     {
                         pDataSet.SetReadOnly(true);
                         pDataSet.FRemote = true;
                         pDataSet.FOwner = sFile;
-                        TimeSpan span2 = (TimeSpan)(DateTime.Now - now);
-                        this.m_Trace.WriteLine(string.Format("GETDB : {0} ", (span2.Seconds * 0x3e8) + span2.Milliseconds));
+                        TimeSpan span = DateTime.Now - now;
+                        this.m_Trace.WriteLine(string.Format("GETDB : {0} ", (span.Seconds * 1000) + span.Milliseconds));
                         return true;
                     }
                 }
@@ -620,18 +617,18 @@ namespace ElveRo.PG5.SymbolDB
             ArrayList rgObj = (ArrayList)this.Send(string.Format("GETSTATE={0}", sFile));
             if ((rgObj != null) && (rgObj.Count > 0))
             {
-                object obj2 = null;
+                object state = null;
                 if ((rgObj[0] is ArrayList) && ((rgObj[0] as ArrayList).Count > 0))
                 {
-                    obj2 = (rgObj[0] as ArrayList)[0];
+                    state = (rgObj[0] as ArrayList)[0];
                 }
                 else if (rgObj[0] is bool)
                 {
-                    obj2 = rgObj[0];
+                    state = rgObj[0];
                 }
-                if (obj2 != null)
+                if (state != null)
                 {
-                    return (bool)obj2;
+                    return (bool)state;
                 }
             }
             return false;
@@ -639,7 +636,7 @@ namespace ElveRo.PG5.SymbolDB
 
         public void SetGridLayout(string newLayout)
         {
-            ArrayList result = (ArrayList)this.Send(string.Format("LAYOUT={0}", newLayout));
+            this.Send(string.Format("LAYOUT={0}", newLayout));
             if (this.GridStateChangedEvent != null)
             {
                 this.GridStateChangedEvent(newLayout);
@@ -649,38 +646,38 @@ namespace ElveRo.PG5.SymbolDB
         public int SaveChangeList(string p_sFileName, bool p_bAll)
         {
             StringBuilder builder = new StringBuilder();
-            List<int> info = new List<int>();
-            List<DataRow> list2 = new List<DataRow>();
+            List<int> renamedIDs = new List<int>();
+            List<DataRow> renamed = new List<DataRow>();
             foreach (DataRow row in this.m_DataSet.SymbolTable)
             {
-                if (((string.Compare(row["FullName"].ToString(), row["OriginalName"].ToString(), false) != 0) && (((int)row["Deleted"]) == 0)) && ((((int)row["Hidden"]) == 0) && (p_bAll || (((int)row["ScopeID"]) == 1))))
+                if (((string.Compare(row["FullName"].ToString(), row["OriginalName"].ToString(), false) != 0) && (((int)row["Deleted"]) == 0)) && ((((int)row["Hidden"]) == 0) && (p_bAll || (((int)row["ScopeID"]) == (int)Symbols.Scopes.Public))))
                 {
-                    list2.Add(row);
+                    renamed.Add(row);
                 }
             }
-            bool flag = false;
-            foreach (DataRow row2 in list2)
+            bool bFatal = false;
+            foreach (DataRow row in renamed)
             {
-                if ((row2["FullName"].ToString().Length > 0) && (row2["OriginalName"].ToString().Length > 0))
+                if ((row["FullName"].ToString().Length > 0) && (row["OriginalName"].ToString().Length > 0))
                 {
-                    if ((Sasm52.PcdIsSymbolValid(row2["OriginalName"].ToString(), true) == 0) && (Sasm52.PcdIsSymbolValid(row2["FullName"].ToString(), true) == 0))
+                    if ((Sasm52.PcdIsSymbolValid(row["OriginalName"].ToString(), true) == 0) && (Sasm52.PcdIsSymbolValid(row["FullName"].ToString(), true) == 0))
                     {
-                        if (p_bAll || this.WasPublicAtLoad(row2))
+                        if (p_bAll || this.WasPublicAtLoad(row))
                         {
-                            builder.Append(string.Format("{0}={1}\r\n", row2["OriginalName"].ToString(), row2["FullName"].ToString()));
-                            info.Add((int)row2["ID"]);
+                            builder.Append(string.Format("{0}={1}\r\n", row["OriginalName"].ToString(), row["FullName"].ToString()));
+                            renamedIDs.Add((int)row["ID"]);
                         }
                     }
-                    if (this.SymbolHasFatalError((int)row2["ID"]) || this.IsDuplicatedSymbol((int)row2["ID"]))
+                    if (this.SymbolHasFatalError((int)row["ID"]) || this.IsDuplicatedSymbol((int)row["ID"]))
                     {
-                        flag = true;
+                        bFatal = true;
                     }
                 }
             }
-            if ((builder.Length > 0) && (this.m_Options.DisplayRenameDialog || flag))
+            if ((builder.Length > 0) && (this.m_Options.DisplayRenameDialog || bFatal))
             {
                 RenameGlobalSymbolsForm2 form = new RenameGlobalSymbolsForm2();
-                form.SetList(builder.ToString(), info, this.m_DataSet);
+                form.SetList(builder.ToString(), renamedIDs, this.m_DataSet);
                 DialogResult result = form.ShowDialog();
                 if (result == DialogResult.Cancel)
                 {
@@ -698,16 +695,16 @@ namespace ElveRo.PG5.SymbolDB
             }
             this.m_DataSet.SetUpdate(false);
             this.SetUpdateSharedTable(false);
-            foreach (DataRow row3 in list2)
+            foreach (DataRow row in renamed)
             {
-                row3["OriginalName"] = row3["FullName"].ToString();
+                row["OriginalName"] = row["FullName"].ToString();
             }
             this.m_DataSet.DisableUpdateCheck = true;
-            foreach (DataRow row4 in this.m_DataSet.SymbolTable.Rows)
+            foreach (DataRow row in this.m_DataSet.SymbolTable.Rows)
             {
-                if ((row4["NewSym"] == DBNull.Value) || (((short)row4["NewSym"]) != 0))
+                if ((row["NewSym"] == DBNull.Value) || (((short)row["NewSym"]) != 0))
                 {
-                    row4["NewSym"] = 0;
+                    row["NewSym"] = 0;
                 }
             }
             this.m_DataSet.DisableUpdateCheck = false;
@@ -719,7 +716,7 @@ namespace ElveRo.PG5.SymbolDB
             }
             try
             {
-                if (list2.Count > 0)
+                if (renamed.Count > 0)
                 {
                     builder.Insert(0, string.Format("[{0}]\r\n", this.GetCorrectModuleName(this.m_DataSet.FOwner)));
                 }
@@ -738,7 +735,7 @@ namespace ElveRo.PG5.SymbolDB
             catch (Exception exception)
             {
                 // The save stops, as on Cancel, and the error is shown.
-                this.SendErrorMessageString(0x18a6, exception.Message, false);
+                this.SendErrorMessageString(6310, exception.Message, false);
             }
             return -1;
         }
@@ -759,16 +756,16 @@ namespace ElveRo.PG5.SymbolDB
                 return false;
             }
             string filterExpression = string.Format("SourceTable = 'SymbolTable' AND ClientID = {0}", p_dr["ID"]);
-            DataRow[] rowArray = this.m_DataSet.UndoSymTable.Select(filterExpression, "timestamp ASC");
-            if (((rowArray.Length > 0) && (string.Compare((string)rowArray[0]["ColName"], "Deleted", StringComparison.OrdinalIgnoreCase) == 0)) && (string.Compare((string)rowArray[0]["OldValue"], "1", StringComparison.OrdinalIgnoreCase) == 0))
+            DataRow[] undoRows = this.m_DataSet.UndoSymTable.Select(filterExpression, "timestamp ASC");
+            if (((undoRows.Length > 0) && (string.Compare((string)undoRows[0]["ColName"], "Deleted", StringComparison.OrdinalIgnoreCase) == 0)) && (string.Compare((string)undoRows[0]["OldValue"], "1", StringComparison.OrdinalIgnoreCase) == 0))
             {
                 return false;
             }
-            foreach (DataRow row in rowArray)
+            foreach (DataRow row in undoRows)
             {
                 if (string.Compare((string)row["ColName"], "ScopeID", StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    if (string.Compare((string)row["OldValue"], 1.ToString(), StringComparison.OrdinalIgnoreCase) != 0)
+                    if (string.Compare((string)row["OldValue"], ((int)Symbols.Scopes.Public).ToString(), StringComparison.OrdinalIgnoreCase) != 0)
                     {
                         return false;
                     }
@@ -780,34 +777,34 @@ namespace ElveRo.PG5.SymbolDB
 
         public bool UpdateSymbols(string p_sFileName, bool p_bUpdateMessage)
         {
-            bool flag = false;
+            bool bChanged = false;
             if (File.Exists(p_sFileName))
             {
-                IniFile file = new IniFile();
-                file.Read(p_sFileName);
+                IniFile ini = new IniFile();
+                ini.Read(p_sFileName);
                 List<int> include = new List<int>();
                 List<int> ignore = new List<int>();
-                for (int i = 0; i < file.GetNumSections(); i++)
+                for (int i = 0; i < ini.GetNumSections(); i++)
                 {
-                    string sectionName = file.GetSectionName(i);
+                    string sectionName = ini.GetSectionName(i);
                     if (sectionName != "SymbolChanges")
                     {
-                        bool flag2 = this.m_bDisableEvents;
+                        bool bDisableEvents = this.m_bDisableEvents;
                         this.m_DataSet.Lock("UpdateSymbols");
                         if (!p_bUpdateMessage)
                         {
                             this.m_bDisableEvents = true;
                         }
-                        for (int j = 0; j < file.GetNumEntries(i); j++)
+                        for (int j = 0; j < ini.GetNumEntries(i); j++)
                         {
-                            string oldname = file.GetEntryName(i, j);
-                            string newname = file.GetEntryValue(i, j);
+                            string oldname = ini.GetEntryName(i, j);
+                            string newname = ini.GetEntryValue(i, j);
                             Hashtable values;
                             if (newname.StartsWith("@"))
                             {
                                 if ((string.Compare(sectionName, this.GetCorrectModuleName(this.m_DataSet.FOwner), false) == 0) && this.GetValueList(newname, out values))
                                 {
-                                    foreach (DataRow match in this.m_DataSet.SymbolTable.Select(string.Format("FullName Like '{0}' AND ScopeID = {1}", oldname.Replace("'", "''"), 1.ToString())))
+                                    foreach (DataRow match in this.m_DataSet.SymbolTable.Select(string.Format("FullName Like '{0}' AND ScopeID = {1}", oldname.Replace("'", "''"), (int)Symbols.Scopes.Public)))
                                     {
                                         DataRow row = match;
                                         if (!include.Contains((int)row["ID"]))
@@ -818,42 +815,42 @@ namespace ElveRo.PG5.SymbolDB
                                                 this.SetRowField(this.m_DataSet, this.m_DataSet.SymbolTable, ref row, (string)values[key], key);
                                             }
                                         }
-                                        flag = true;
+                                        bChanged = true;
                                     }
                                 }
                             }
                             else if (string.Compare(sectionName, this.GetCorrectModuleName(this.m_DataSet.FOwner), false) != 0)
                             {
-                                foreach (DataRow match in this.m_DataSet.SymbolTable.Select(string.Format("FullName Like '{0}' AND ScopeID = {1}", oldname.Replace("'", "''"), 2.ToString())))
+                                foreach (DataRow match in this.m_DataSet.SymbolTable.Select(string.Format("FullName Like '{0}' AND ScopeID = {1}", oldname.Replace("'", "''"), (int)Symbols.Scopes.External)))
                                 {
-                                    DataRow row2 = match;
-                                    if (!include.Contains((int)row2["ID"]))
+                                    DataRow row = match;
+                                    if (!include.Contains((int)row["ID"]))
                                     {
-                                        include.Add((int)row2["ID"]);
-                                        int info2 = (int)row2["GroupID"];
-                                        this.SetRowField(this.m_DataSet, this.m_DataSet.SymbolTable, ref row2, newname, "FullName");
-                                        if (info2 != -1)
+                                        include.Add((int)row["ID"]);
+                                        int iGroupID = (int)row["GroupID"];
+                                        this.SetRowField(this.m_DataSet, this.m_DataSet.SymbolTable, ref row, newname, "FullName");
+                                        if (iGroupID != -1)
                                         {
-                                            this.DeleteEmptyGroup(info2);
+                                            this.DeleteEmptyGroup(iGroupID);
                                         }
                                     }
-                                    flag = true;
+                                    bChanged = true;
                                 }
-                                flag |= this.UpdateExpression(oldname, newname, ref ignore, -1);
+                                bChanged |= this.UpdateExpression(oldname, newname, ref ignore, -1);
                             }
                         }
-                        this.m_bDisableEvents = flag2;
+                        this.m_bDisableEvents = bDisableEvents;
                         this.m_DataSet.UnLock("UpdateSymbols");
                     }
                 }
             }
-            return flag;
+            return bChanged;
         }
 
         public bool UpdateExpression(string sOld, string sNew, ref List<int> IgnoreList, int symbolid)
         {
-            bool update = this.m_DataSet.Update;
-            if (update)
+            bool bUpdate = this.m_DataSet.Update;
+            if (bUpdate)
             {
                 this.EnableUpdate(false);
             }
@@ -861,20 +858,20 @@ namespace ElveRo.PG5.SymbolDB
             {
                 this.m_scanner = new Scanner();
             }
-            bool flag2 = false;
+            bool bChanged = false;
             string lastSymbolName = this.GetLastSymbolName(sOld);
             if (lastSymbolName != null)
             {
-                foreach (DataRow match in this.m_DataSet.SymbolTable.Select(string.Format("Expression Like '*{0}*' AND ScopeID <> {1}", lastSymbolName.Replace("'", "''"), 2.ToString())))
+                foreach (DataRow match in this.m_DataSet.SymbolTable.Select(string.Format("Expression Like '*{0}*' AND ScopeID <> {1}", lastSymbolName.Replace("'", "''"), (int)Symbols.Scopes.External)))
                 {
                     DataRow row = match;
                     if (!IgnoreList.Contains((int)row["ID"]))
                     {
                         IgnoreList.Add((int)row["ID"]);
-                        string pValue = (string)row["Expression"];
+                        string sExpression = (string)row["Expression"];
                         StringBuilder builder = new StringBuilder();
-                        bool flag3 = false;
-                        this.m_scanner.StartStringScan(pValue);
+                        bool bRenamed = false;
+                        this.m_scanner.StartStringScan(sExpression);
                         ScannerToken token = this.m_scanner.NextToken();
                         string s = null;
                         while (token != ScannerToken.EndToken)
@@ -890,13 +887,13 @@ namespace ElveRo.PG5.SymbolDB
                                 {
                                     if (string.Compare(s, sOld, StringComparison.OrdinalIgnoreCase) == 0)
                                     {
-                                        DataRow[] localRows = this.m_DataSet.SymbolTable.Select(string.Format("Name Like '{0}' AND GroupID = {2} AND ScopeID <> {1}", sOld.Replace("'", "''"), 2.ToString(), row["GroupID"]));
+                                        DataRow[] localRows = this.m_DataSet.SymbolTable.Select(string.Format("Name Like '{0}' AND GroupID = {2} AND ScopeID <> {1}", sOld.Replace("'", "''"), (int)Symbols.Scopes.External, row["GroupID"]));
                                         DataRow[] globalRows = null;
                                         if ((this.m_gDataSet != null) && (lastSymbolName == sOld) && (((int)row["GroupID"]) != -1))
                                         {
                                             StringBuilder fullName = new StringBuilder();
                                             fullName.AppendFormat("{0}{1}", ((string)row["FullName"]).Substring(0, ((string)row["FullName"]).LastIndexOf('.') + 1), lastSymbolName);
-                                            globalRows = this.m_gDataSet.SymbolTable.Select(string.Format("FullName Like '{0}' AND ScopeID = {1}", fullName.ToString().Replace("'", "''"), 1.ToString()));
+                                            globalRows = this.m_gDataSet.SymbolTable.Select(string.Format("FullName Like '{0}' AND ScopeID = {1}", fullName.ToString().Replace("'", "''"), (int)Symbols.Scopes.Public));
                                         }
                                         if ((localRows.Length == 1) && (((int)localRows[0]["ID"]) == symbolid))
                                         {
@@ -905,29 +902,29 @@ namespace ElveRo.PG5.SymbolDB
                                         if (((localRows == null) || (localRows.Length == 0)) && ((globalRows == null) || (globalRows.Length == 0)))
                                         {
                                             builder.Append(sNew);
-                                            flag3 = true;
+                                            bRenamed = true;
                                         }
                                     }
                                     else if (s.StartsWith(".") && (string.Compare(s.Substring(1), sOld, StringComparison.OrdinalIgnoreCase) == 0))
                                     {
                                         builder.Append(sNew);
-                                        flag3 = true;
+                                        bRenamed = true;
                                     }
                                     else
                                     {
-                                        int num7 = sOld.LastIndexOf('.');
-                                        int num8 = ((string)row["FullName"]).LastIndexOf('.');
-                                        if (((num7 != -1) && (num7 == num8)) && (string.Compare((string)row["FullName"], 0, sOld, 0, num7) == 0))
+                                        int iOldDot = sOld.LastIndexOf('.');
+                                        int iRowDot = ((string)row["FullName"]).LastIndexOf('.');
+                                        if (((iOldDot != -1) && (iOldDot == iRowDot)) && (string.Compare((string)row["FullName"], 0, sOld, 0, iOldDot) == 0))
                                         {
-                                            if (string.Compare((string)row["FullName"], 0, sNew, 0, num7) == 0)
+                                            if (string.Compare((string)row["FullName"], 0, sNew, 0, iOldDot) == 0)
                                             {
-                                                builder.Append(sNew.Remove(0, num7 + 1));
-                                                flag3 = true;
+                                                builder.Append(sNew.Remove(0, iOldDot + 1));
+                                                bRenamed = true;
                                             }
                                             else
                                             {
                                                 builder.Append(sNew);
-                                                flag3 = true;
+                                                bRenamed = true;
                                             }
                                         }
                                     }
@@ -943,19 +940,19 @@ namespace ElveRo.PG5.SymbolDB
                             }
                             token = this.m_scanner.NextToken();
                         }
-                        if (flag3)
+                        if (bRenamed)
                         {
                             this.SetRowField(this.m_DataSet, this.m_DataSet.SymbolTable, ref row, builder.ToString(), "Expression");
-                            flag2 = true;
+                            bChanged = true;
                         }
                     }
                 }
             }
-            if (update)
+            if (bUpdate)
             {
                 this.EnableUpdate(true);
             }
-            return flag2;
+            return bChanged;
         }
 
         private string GetLastSymbolName(string sFullSymName)
@@ -969,8 +966,7 @@ namespace ElveRo.PG5.SymbolDB
             {
                 return sFullSymName;
             }
-            int num2 = sFullSymName.Length - 1;
-            if (index == num2)
+            if (index == sFullSymName.Length - 1)
             {
                 return null;
             }
@@ -984,22 +980,21 @@ namespace ElveRo.PG5.SymbolDB
         private bool GetValueList(string sNew, out Hashtable htValues)
         {
             htValues = new Hashtable();
-            string[] strArray = sNew.Split(new char[] { '@' });
-            string[] strArray2 = strArray;
-            for (int i = 0; i < strArray2.Length; i++)
+            string[] parts = sNew.Split(new char[] { '@' });
+            for (int i = 0; i < parts.Length; i++)
             {
-                string str = strArray2[i];
-                if (str.Length > 0)
+                string sPart = parts[i];
+                if (sPart.Length > 0)
                 {
-                    int index = str.IndexOf('=');
+                    int index = sPart.IndexOf('=');
                     if (index > 0)
                     {
-                        string columnName = this.GetColumnName(str.Substring(0, index));
+                        string columnName = this.GetColumnName(sPart.Substring(0, index));
                         if (columnName == null)
                         {
                             return false;
                         }
-                        htValues.Add(columnName, str.Substring(index + 1));
+                        htValues.Add(columnName, sPart.Substring(index + 1));
                     }
                 }
             }
@@ -1032,10 +1027,10 @@ namespace ElveRo.PG5.SymbolDB
         {
             if (this.m_DataSet != null)
             {
-                DataRow row1 = this.m_DataSet.SymbolTable.FindByID(SymbolID);
-                if (row1 != null)
+                DataRow row = this.m_DataSet.SymbolTable.FindByID(SymbolID);
+                if (row != null)
                 {
-                    row1["ReadOnly"] = 1;
+                    row["ReadOnly"] = 1;
                     this.m_DataSet.AddOverrideInfoI(SymbolID, p_stInfo);
                     return true;
                 }
@@ -1047,13 +1042,13 @@ namespace ElveRo.PG5.SymbolDB
         {
             if (this.m_DataSet != null)
             {
-                DataRow o;
+                DataRow row;
                 foreach (int i in this.m_DataSet.FOverride.Keys)
                 {
-                    o = this.m_DataSet.SymbolTable.FindByID(i);
-                    if ((o != null) && (((int)o["ReadOnly"]) == 1))
+                    row = this.m_DataSet.SymbolTable.FindByID(i);
+                    if ((row != null) && (((int)row["ReadOnly"]) == 1))
                     {
-                        o["ReadOnly"] = 0;
+                        row["ReadOnly"] = 0;
                     }
                 }
                 this.m_DataSet.FOverride.Clear();

@@ -406,7 +406,7 @@ namespace ElveRo.PG5.SymbolDB
                         m_bEnableCloseSymbolsChanged = (0 == string.Compare(parm, "true", StringComparison.OrdinalIgnoreCase));
                         if (m_bEnableCloseSymbolsChanged && m_SymbolChangedEvent != null)
                         {
-                            m_SymbolChangedEvent(0, string.Format("\t\t\t"));
+                            m_SymbolChangedEvent(0, "\t\t\t");
                         }
                     }
                     else if (cmd == "EXTRALINE" && parm != null)

@@ -205,7 +205,7 @@ namespace ElveRo.PG5.SymbolDB
                             {
                                 // An all-empty message follows the rename when that option is
                                 // enabled.
-                                this.m_SymbolChangedEvent(0, string.Format("\t\t\t"));
+                                this.m_SymbolChangedEvent(0, "\t\t\t");
                             }
                         }
                     }
@@ -430,7 +430,7 @@ namespace ElveRo.PG5.SymbolDB
                                 // the closing message is sent.
                                 if (this.m_SymbolChangedEvent != null)
                                 {
-                                    this.m_SymbolChangedEvent(0, string.Format("\t\t\t"));
+                                    this.m_SymbolChangedEvent(0, "\t\t\t");
                                 }
                             }
                         }

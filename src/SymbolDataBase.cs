@@ -551,7 +551,7 @@ namespace ElveRo.PG5.SymbolDB
 						{
 							if ((s.Length == 0) && (sField.Length > 0))
 							{
-								throw new Exception(string.Format("Missing separator"));
+								throw new Exception("Missing separator");
 							}
 						}
 						bField = !bField;
