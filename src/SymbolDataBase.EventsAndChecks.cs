@@ -82,7 +82,7 @@ namespace ElveRo.PG5.SymbolDB
 						// global symbols (ScopeID 1) of a handled type that come from a PLC .fup
 						// or .src module whose file name does not start with an underscore.
 						// Otherwise every row gets override info.
-						if ((int)dr["ScopeID"] == 1 && dr["Name"].ToString().Length > 0 && !SystemSymbol(dr)
+						if ((int)dr["ScopeID"] == (int)Symbols.Scopes.Public && dr["Name"].ToString().Length > 0 && !SystemSymbol(dr)
 							&& dr["Type"] != System.DBNull.Value && IsHandledType((string)dr["Type"]))
 						{
 							bool bPlc;
@@ -527,7 +527,7 @@ namespace ElveRo.PG5.SymbolDB
 			CheckSymbol(e.Row, false);
             // Changes to ScopeID 2 symbols are passed on to the global symbol in this data set's
             // module.
-            if ((int)e.Row["ScopeID"] == 2
+            if ((int)e.Row["ScopeID"] == (int)Symbols.Scopes.External
                 && !m_DataSet.DisableUpdateCheck)
 			{
                 bool bPlc;
@@ -546,7 +546,7 @@ namespace ElveRo.PG5.SymbolDB
 					{
 						if (!string.IsNullOrEmpty(m_DataSet.m_sOldName))
 						{
-                            if ((int)e.Row["ScopeID"] != 2)
+                            if ((int)e.Row["ScopeID"] != (int)Symbols.Scopes.External)
                             {
                                 bool bPlc;
                                 string moduleName = GetModuleName(m_DataSet.FOwner, out bPlc);

@@ -80,7 +80,7 @@ namespace ElveRo.PG5.SymbolDB
                         {
                             if (string.Compare(dr["Type"].ToString(), "CONST", true) == 0 || string.Compare(dr["Type"].ToString(), "K", true) == 0)
                             {
-                                if (dr["Expression"].ToString().Length == 0 && (int)dr["ScopeID"] != 2)
+                                if (dr["Expression"].ToString().Length == 0 && (int)dr["ScopeID"] != (int)Symbols.Scopes.External)
                                 {
                                     m_DataSet.FillSymErrorTable((int)dr["ID"], "Expression", dr["FullName"].ToString(), 6044, true);
                                     continue;

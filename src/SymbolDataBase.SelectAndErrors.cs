@@ -167,11 +167,11 @@ namespace ElveRo.PG5.SymbolDB
 				{
 					// Only ScopeID 1 rows are returned unless the caller's filter already mentions
 					// ScopeID.
-					if (!sFilter.Contains("ScopeID")) sFilter += string.Format(" AND ScopeID = {0}", 1);
+					if (!sFilter.Contains("ScopeID")) sFilter += string.Format(" AND ScopeID = {0}", (int)Symbols.Scopes.Public);
 				}
 				else
 				{
-					sFilter = string.Format("ScopeID = {0}", 1);
+					sFilter = string.Format("ScopeID = {0}", (int)Symbols.Scopes.Public);
 				}
 
 				try
@@ -268,7 +268,7 @@ namespace ElveRo.PG5.SymbolDB
 			{
 				// Only ScopeID 2 symbols with a non-empty FullName are looked up by name in the
 				// module set. The result is 0 when there is no match.
-				if ((int)symbol["ScopeID"] == 2 && symbol["FullName"] != System.DBNull.Value && symbol["FullName"].ToString().Length > 0)
+				if ((int)symbol["ScopeID"] == (int)Symbols.Scopes.External && symbol["FullName"] != System.DBNull.Value && symbol["FullName"].ToString().Length > 0)
 				{
 					DataRow[] rows = m_mDataSet.SymbolTable.Select(string.Format("FullName LIKE '{0}'",symbol["FullName"].ToString()) );
 					if (rows.Length > 0) iResult = (int)(rows[0]["ID"]);
@@ -297,11 +297,11 @@ namespace ElveRo.PG5.SymbolDB
 			DataRow symbol = m_DataSet.SymbolTable.FindByID(p_ID);
 			if (symbol != null)
 			{
-				if (m_gDataSet != null && (int)symbol["ScopeID"] == 2 && symbol["FullName"] != System.DBNull.Value && symbol["FullName"].ToString().Length > 0)
+				if (m_gDataSet != null && (int)symbol["ScopeID"] == (int)Symbols.Scopes.External && symbol["FullName"] != System.DBNull.Value && symbol["FullName"].ToString().Length > 0)
 				{
 					// The global lookup matches by name and is limited to ScopeID 1. It returns 0
 					// when the symbol is not ScopeID 2, has no name, or has no global match.
-					DataRow[] rows = m_gDataSet.SymbolTable.Select(string.Format("FullName LIKE '{0}' AND ScopeID = {1}",symbol["FullName"].ToString(),1.ToString()) );
+					DataRow[] rows = m_gDataSet.SymbolTable.Select(string.Format("FullName LIKE '{0}' AND ScopeID = {1}",symbol["FullName"].ToString(),(int)Symbols.Scopes.Public) );
 
 					if (rows.Length > 0) iResult = (int)(rows[0]["ID"]);
 				}
@@ -1059,12 +1059,12 @@ namespace ElveRo.PG5.SymbolDB
 			try
 			{
 				// The main set's errors come first, as in ShowSymbolErrors, then the module set's.
-				Symbols info = m_DataSet;
-				DataRow[] syms = info.SymbolErrorTable.Select(string.Format("ID = {0}", p_ErrorID.ToString()));
+				Symbols dataSet = m_DataSet;
+				DataRow[] syms = dataSet.SymbolErrorTable.Select(string.Format("ID = {0}", p_ErrorID.ToString()));
 				if (syms.Length == 0 && m_mDataSet != null)
 				{
-					info = m_mDataSet;
-					syms = info.SymbolErrorTable.Select(string.Format("ID = {0}", p_ErrorID.ToString()));
+					dataSet = m_mDataSet;
+					syms = dataSet.SymbolErrorTable.Select(string.Format("ID = {0}", p_ErrorID.ToString()));
 				}
 				if (syms.Length > 0)
 				{
@@ -1074,7 +1074,7 @@ namespace ElveRo.PG5.SymbolDB
 						// special case hidden folders and symbols 
 						// 1) make folders and symbols visible
 						// 2) handle error again
-						DataRow symbol = info.SymbolTable.FindByID((int)syms[0]["SymbolID"]);
+						DataRow symbol = dataSet.SymbolTable.FindByID((int)syms[0]["SymbolID"]);
 
 						if (symbol != null)
 						{
@@ -1085,7 +1085,7 @@ namespace ElveRo.PG5.SymbolDB
 							// the symbol, and the 6021 error is removed.
 							while (iGroupID != -1)
 							{
-								DataRow row = info.GroupTable.FindByID(iGroupID);
+								DataRow row = dataSet.GroupTable.FindByID(iGroupID);
 								if (row != null)
 								{
 									if ((int)row["Deleted"] == 1)
@@ -1104,7 +1104,7 @@ namespace ElveRo.PG5.SymbolDB
 
 							symbol["Deleted"] = 0;
 
-							info.SymbolErrorTable.Rows.Remove(syms[0]);
+							dataSet.SymbolErrorTable.Rows.Remove(syms[0]);
 						}
 					}
 					else if (m_SelectSymbolEvent != null)
@@ -1317,7 +1317,7 @@ namespace ElveRo.PG5.SymbolDB
 			{
 				// Rows with ScopeID 1 are kept. Rows are marked Deleted = 1 rather than removed,
 				// so the count also includes rows that were already marked.
-				if ((int)symbol["ScopeID"] != 1 && GetReferenceCount(string.Format("SymbolID = {0}", symbol["ID"])) == 0)
+				if ((int)symbol["ScopeID"] != (int)Symbols.Scopes.Public && GetReferenceCount(string.Format("SymbolID = {0}", symbol["ID"])) == 0)
 				{
 					// add symbol to delete all errors in this symbol
 					toDelete.Add(symbol);

@@ -490,7 +490,7 @@ namespace ElveRo.PG5.SymbolDB
                 }
                 // In an update run, scope 2 rows are synced from the global symbol under the
                 // current module name.
-                if (p_bUpdate && (int)dr["ScopeID"] == 2)
+                if (p_bUpdate && (int)dr["ScopeID"] == (int)Symbols.Scopes.External)
                 {
                     bool bAdd;
                     string sName = GetModuleName(m_DataSet.FOwner, out bAdd);

@@ -124,7 +124,7 @@ namespace ElveRo.PG5.SymbolDB
                             CheckSymbolName(drSym, true);                   // <- Address mode
                             // Scope 2 is External. External symbols get no expression or tag
                             // check.
-                            if ((int)drSym["ScopeID"] != 2) // External
+                            if ((int)drSym["ScopeID"] != (int)Symbols.Scopes.External)
                             {
                                 CheckExpression(drSym, bAddressMode);
                                 CheckSymbolTags(drSym);
@@ -310,7 +310,7 @@ namespace ElveRo.PG5.SymbolDB
                         }
 
                         // Internal symbols on the Symbol Table  -> add Scope External
-                        if ((int)p_dr["ScopeID"] != 2 &&
+                        if ((int)p_dr["ScopeID"] != (int)Symbols.Scopes.External &&
                             sName.StartsWith("__ABS_", StringComparison.OrdinalIgnoreCase) == false)
                         {
                             // bScopeForced keeps the Name error alive at the end, because the
@@ -330,7 +330,7 @@ namespace ElveRo.PG5.SymbolDB
                     String sFullName = p_dr["FullName"].ToString();
                     // A FullName with a dot at position 1 is local. Its scope is forced to
                     // External, and only an error is recorded here.
-                    if (sFullName.Length > 2 && sFullName[1] == '.' && (int)p_dr["ScopeID"] != 2)
+                    if (sFullName.Length > 2 && sFullName[1] == '.' && (int)p_dr["ScopeID"] != (int)Symbols.Scopes.External)
                     {
                         bScopeForced = true;
                         if (bAddError)
@@ -354,7 +354,7 @@ namespace ElveRo.PG5.SymbolDB
                             if (Sasm52.PcdIsInternalSymbolValid(sFullName, false) == 0)
                             {
                                 // Internal symbols on the Symbol Table  -> add Scope External
-                                if ((int)p_dr["ScopeID"] != 2 &&
+                                if ((int)p_dr["ScopeID"] != (int)Symbols.Scopes.External &&
                                     sFullName.StartsWith("__ABS_", StringComparison.OrdinalIgnoreCase) == false)
                                 {
                                     bScopeForced = true;
@@ -371,7 +371,7 @@ namespace ElveRo.PG5.SymbolDB
                 else if (p_dr["Type"].ToString().Length == 0 && p_dr["Expression"].ToString().Length == 0 &&
                     p_dr["Comment"].ToString().Length == 0)
                 {
-                    if ((int)p_dr["ScopeID"] == 2)
+                    if ((int)p_dr["ScopeID"] == (int)Symbols.Scopes.External)
                     {
                         sErrorString = "";
                         if (bAddError)
@@ -400,7 +400,7 @@ namespace ElveRo.PG5.SymbolDB
                     // Nameless entries are blocks. They cannot be Public (1) or External (2).
                     if (p_dr["ScopeID"] != DBNull.Value)
                     {
-                        if ((int)p_dr["ScopeID"] == 2 || (int)p_dr["ScopeID"] == 1)
+                        if ((int)p_dr["ScopeID"] == (int)Symbols.Scopes.External || (int)p_dr["ScopeID"] == (int)Symbols.Scopes.Public)
                         {
                             sErrorString = String.Format("{0} {1}", p_dr["Type"].ToString(), p_dr["Expression"].ToString());
                             if (bAddError)

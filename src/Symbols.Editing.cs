@@ -521,7 +521,7 @@ namespace ElveRo.PG5.SymbolDB
                     string Name = p_Row["Name"].ToString();
                     // External symbols have no expression, so only the EXTN form with type and
                     // comment is written.
-                    if ((int)p_Row["ScopeID"] == 2)
+                    if ((int)p_Row["ScopeID"] == (int)Symbols.Scopes.External)
                     {
                         if (p_Row["Name"].ToString().Length > 1)
                         {
@@ -536,7 +536,7 @@ namespace ElveRo.PG5.SymbolDB
                         if (p_Row["Name"].ToString().Length > 1)
                         {
                             Name = String.Format(";{0} {1} {2} {3} {4}{5}", p_Row["Name"].ToString().Substring(1),
-                                                        (int)p_Row["ScopeID"] == 1 ? "PEQU" : "EQU",
+                                                        (int)p_Row["ScopeID"] == (int)Symbols.Scopes.Public ? "PEQU" : "EQU",
                                                         p_Row["Type"].ToString(),
                                                         p_Row["Expression"].ToString(),
                                                         p_Row["Comment"].ToString().Length > 0 ? ";" : "",

@@ -684,7 +684,7 @@ namespace ElveRo.PG5.SymbolDB {
             if (!FOwner.EndsWith(".fup")) {
                 return false;
             }
-            if ((int)row["ScopeID"] != 3) {
+            if ((int)row["ScopeID"] != (int)Symbols.Scopes.Module) {
                 return false;
             }
             if (row["Address"] != DBNull.Value) {
