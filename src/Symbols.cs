@@ -31,7 +31,7 @@ namespace ElveRo.PG5.SymbolDB {
 
         #endregion
 
-		#region P/Invoke
+		#region High resolution timer
 		/// <summary>
 		/// The high resolution timer. Stopwatch reads Kernel32's QueryPerformanceCounter on Windows
 		/// and the system's monotonic clock where Kernel32.dll is missing (Mono).
